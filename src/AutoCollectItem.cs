@@ -36,7 +36,7 @@ public class AutoCollectItem : AbstractItem, IBoostImpact
     protected override IEnumerator Collecting()
     {
         if(cell != null)
-            cell.BoostImpact(false);
+            cell.BoostImpact(false, true);
         return base.Collecting();
     }
 
@@ -52,6 +52,6 @@ public class AutoCollectItem : AbstractItem, IBoostImpact
     public void BoostImpact(bool needJam)
     {
         if (cell != null)
-            cell.BoostImpact(needJam);
+            cell.BoostImpact(needJam, true);
     }
 }

@@ -246,7 +246,7 @@ public static class Texture2DExtension
 	/// Pixels per unit is the longer side divided by size, so the sprite's longer side spans size
 	/// world units.
 	/// </summary>
-	public static Sprite MkSprite(this Texture2D texture, float size)
+	public static Sprite MkSprite(this Texture2D texture, float size = 1f)
 	{
 		if (texture == null) return null;
 		var maxSize = Mathf.Max(texture.width, texture.height);

@@ -1,10 +1,8 @@
 using System.Collections;
 using LocalizationEditor;
 using UnityEngine;
-using Gameplay.Level;
 using UnityEngine.SceneManagement;
 using System.Linq;
-using UI;
 
 /// <summary>
 /// Runs the level-opening intro each time "LevelStarted" arrives, and exposes completed once the

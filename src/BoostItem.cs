@@ -173,7 +173,7 @@ public class BoostItem : ItemWithCover
         t += 5F * Time.deltaTime;
       }
     }
-    yield return pair.fadeOut(time: 0.1F);
+    yield return pair.fadeOut(t: 0.1F);
     pair.SilentCollect();
   }
 

@@ -105,7 +105,7 @@ public class BoostPrefs
     /// <summary>
     /// During infinite nothing is consumed and no op-log entry is written.
     /// </summary>
-    public void DecCount( string reason, string subReason = null )
+    public void DecCount( string reason = "IN_LVL", string subReason = null )
     {
         if (infinite > DateTime.Now)
             return;
@@ -118,7 +118,7 @@ public class BoostPrefs
         }
         new Net.OpLogConnector.BoostOpLog( type, reason, -1, subReason ).Save(true, true );
     }
-    public void IncCount(string reason, int cnt, string subReason, int crystals, int coins)
+    public void IncCount(string reason, int cnt = 1, string subReason = null, int crystals = 0, int coins = 0)
     {
         count += ( uint )cnt;
         new Net.OpLogConnector.BoostOpLog( type, reason, cnt, subReason, crystals, coins ).Save(true, true);

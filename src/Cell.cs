@@ -295,9 +295,9 @@ public class Cell : MonoBehaviour
            (dst.hasDownWall && dst.row + 1 == src.row);
   }
   
-  public void BoostImpact(bool needJam, bool ignoreItem)
+  public void BoostImpact(bool needJam, bool fetchNextRol = false)
   {
-    if (item == null || ignoreItem)
+    if (item == null || fetchNextRol)
     {
       BreakCover();
       if (needJam)

@@ -26,7 +26,7 @@ public class CellCover : MonoBehaviour
   private SpriteRenderer[] oldSrs;
   private SpriteRenderer[] newSrs;
   private bool sleep;
-  private float stoppedAddendum { get { return loop.state == GridLoop.State.Idle ? 1 : 0; } }
+  private float stoppedAddendum { get { return loop.state == GridLoop.LoopState.STOPPED ? 1 : 0; } }
   private float blinkStage = 1;
 
   private void SetSprite(SpriteRenderer old, SpriteRenderer nw, Sprite s)

@@ -1,7 +1,5 @@
 using System.Linq;
-using Common.Entities;
 using UnityEngine;
-using LevelT = Common.Level;
 
 public class CharacterInLevel : MonoBehaviour {
     public bool bubbleShow { get; set; }

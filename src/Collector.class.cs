@@ -1,6 +1,4 @@
-using Common;
 using UnityEngine;
-using LevelT = Common.Level;
 
 /// <summary>
 /// Tracks per-goal collection counts for the level. It announces "CollectionCompleted" once, after

@@ -73,6 +73,23 @@ internal static class GlobalCacheFinder
         return cache[t];
     }
 
+    private static readonly Dictionary<string, GameObject> named = new Dictionary<string, GameObject>();
+
+    /// <summary>
+    /// A scene object by name, cached; with create, a missing one is made as a new root object.
+    /// </summary>
+    public static GameObject Find(string name, bool create)
+    {
+        GameObject go;
+        if (!named.TryGetValue(name, out go) || go == null)
+        {
+            go = GameObject.Find(name);
+            if (go == null && create) go = new GameObject(name);
+            named[name] = go;
+        }
+        return go;
+    }
+
     public static bool IsDestroyed(UnityEngine.Object obj)
     {
         if (obj == null)
@@ -99,5 +116,6 @@ internal static class GlobalCacheFinder
     {
         cache.Clear();
         componentCache.Clear();
+        named.Clear();
     }
 }

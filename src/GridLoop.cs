@@ -17,6 +17,7 @@ public class GridLoop : MonoBehaviour
 				MATCHING,
 				COLLECTING,
 				FALLING,
+				INIT,
 		}
 
 		public IEnumerator cmd;

@@ -172,6 +172,53 @@ public partial class HeroMode : GridAction {
 		}
 
 
+		/// <summary>
+		/// Meow time: each turn left turns a plain piece into a line booster while its coin flies to
+		/// the coin counter; every DETONATE_COUNT boosters fire with the field refilling around them.
+		/// Then the field fades, the music stops and the victory shows.
+		/// </summary>
+		public override IEnumerator Process() {
+				activated = true;
+				var coins = GlobalCacheFinder.FindObjectOfType<CoinCollector>();
+				var victory = GlobalCacheFinder.FindObjectOfType<VictoryUI>();
+				var ui = GlobalCacheFinder.GetComponentCached<Animator>(GameObject.Find("/BaseUI"));
+				victory.Block();
+				showPanel = turnCounter.turns > 0;
+				if (showPanel) ui.SetTrigger(hashMeowTimeShow);
+				while (turnCounter.turns > 0) {
+						var boosters = new List<BoostItem>();
+						var flights = new List<CoinTrajectory>();
+						while (turnCounter.turns > 0 && boosters.Count < DETONATE_COUNT) {
+								var piece = gridState.items.Where(i => i.idle && heroModeSpawnItem.Contains(i.type)).Shuffle().FirstOrDefault();
+								if (piece == null) break;
+								turnCounter.turns--;
+								var booster = (BoostItem)itemFactory.Create(ItemType.CROSS);
+								((ItemWithState)booster).state = Random.Range(0, 2);
+								piece.FadeReplaceItem(booster);
+								boosters.Add(booster);
+								if (effectPrefab != null) Instantiate(effectPrefab, booster.transform.position, Quaternion.identity);
+								var flight = new CoinTrajectory { onFinish = () => CoinForBoosterCollected(coins) };
+								flight.Init(Instantiate(coinPrefab, turnCounter.turnsTextPosition, Quaternion.identity).transform, coins.txt.transform.position);
+								flights.Add(flight);
+						}
+						if (boosters.Count == 0) break;
+						yield return ProcessCoinTrajectories(flights.ToArray());
+						var fall = StartCoroutine(ConstantFall());
+						foreach (var booster in boosters.Where(b => b.isActiveAndEnabled)) booster.Activate();
+						yield return new WaitUntil(() => gridState.idle && !gridState.collecting);
+						StopCoroutine(fall);
+						yield return loop.MatchAndFall();
+				}
+				if (showPanel) ui.SetTrigger(hashMeowTimeHide);
+				if (charInLvl != null) {
+						var cat = charInLvl.GetComponentInChildren<Animator>();
+						if (cat != null) cat.SetTrigger(hashVictory);
+				}
+				yield return FadeOutField();
+				ui.SetTrigger(hashVictoryUI);
+				victory.Show();
+		}
+
 		public override bool processAvailable {
 				get {
 					return true;

@@ -122,7 +122,7 @@ public class HiddenObject : MonoBehaviour
 
 	public void Collect()
 	{
-		var target = (HiddenTarget)GlobalCacheFinder.FindObjectOfType<ItemFactory>().Create(itemType, ignoreAmount: true, disableObject: false);
+		var target = (HiddenTarget)GlobalCacheFinder.FindObjectOfType<ItemFactory>().Create(itemType);
 		target.initiator = this;
 	}
 

@@ -40,8 +40,8 @@ public class ItemFactory : MonoBehaviour {
 		return item;
 	}
 
-	public AbstractItem Create(ItemType type, bool spawnDrop = true, bool forIce = false) {
-		var prefab = GetPrefab(type, spawnDrop, forIce);
+	public AbstractItem Create(ItemType type, bool visible = true, bool ice = false) {
+		var prefab = GetPrefab(type, visible, ice);
 		return Create(prefab);
 	}
 

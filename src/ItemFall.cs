@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Assertions;
@@ -32,6 +33,46 @@ public class ItemFall : GridAction {
 					(ReadyForFall(c, false, false) && (findFallDownCell(c, false) != c || findFallSideCell(c) != c)))
 			);
 		}
+	}
+
+	/// <summary>
+	/// One step a frame, lowest rows first: a piece drops straight down as far as it can, or out of
+	/// the portal below its cell, or else diagonally into a cell that nothing above will fill; an
+	/// empty source gets a new piece from the factory, dropping in from above. Ends when a step
+	/// moves nothing.
+	/// </summary>
+	override public IEnumerator Process() {
+		bool moved;
+		do {
+			moved = false;
+			var cells = gridState.Where(c => c.row < 10 + gridState.curPage.scrolled).OrderByDescending(c => c.row).ToList();
+			foreach (var c in cells) {
+				if (!ReadyForFall(c, false, false)) continue;
+				var dst = findFallDownCell(c, true);
+				if (dst != c) {
+					c.item.cell = dst;
+					moved = true;
+				}
+				else if (c.toDownPortalLink != null && ProcessPortal(c)) {
+					moved = true;
+				}
+			}
+			foreach (var c in cells) {
+				if (!ReadyForFall(c, false, false) || findFallDownCell(c, false) != c) continue;
+				var side = findFallSideCell(c);
+				if (side != c && FallDownToCellBlocked(side.row, side.column)) {
+					c.item.cell = side;
+					moved = true;
+				}
+			}
+			foreach (var c in cells.Where(c => c.source && c.item == null)) {
+				var item = itemFactory.Create(ItemType.ANY);
+				item.transform.position = c.transform.position + Vector3.up;
+				item.cell = c;
+				moved = true;
+			}
+			if (moved) yield return null;
+		} while (moved);
 	}
 
 	/// <summary>

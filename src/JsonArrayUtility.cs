@@ -11,7 +11,7 @@ public static class JsonArrayUtility
         public T[] content;
     }
 
-    public static T[] FromJson<T>(string json)
+    public static T[] FromJson<T>(this string json)
     {
         // Wraps the array as {"content":[...]} so JsonUtility can parse it as a Container<T>.
         json = "{\"content\":" + json + "}";
@@ -19,7 +19,7 @@ public static class JsonArrayUtility
         return wrapper.content;
     }
 
-    public static string ToJson<T>(T[] arr)
+    public static string ToJson<T>(this T[] arr)
     {
         if (arr == null) return null;
         if (arr.Length == 0) return "[]";

@@ -1,4 +1,4 @@
-using Net.OpLogConnector;
+using static Net.OpLogConnector;
 using UnityEngine;
 
 public static class MainGiftService

@@ -1,10 +1,7 @@
-using Common.Entities;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System;
-using LevelT = Common.Level;
 
 /// <summary>
 /// This is a pre-level boost toggle with four looks. The state setter also writes prefs.actived, so

@@ -3,9 +3,7 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Networking;
 using UnidecodeSharpFork;
-using Logic;
 using LocalizationEditor;
 using Facebook.Unity;
 using Net;
@@ -31,6 +29,7 @@ public static class MessageService
     {
         REQUEST,
         GIFT,
+        SEND,
     }
 
     [Serializable]

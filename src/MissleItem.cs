@@ -14,6 +14,8 @@ public class MissleItem : BoostItem
 	public Missle misslesPrefab;
 	public SpriteRenderer lighting;
 	public GameObject startParticle;
+	public int multiplier = 1;
+	public int multiplierMatchableCollectedCount;
 
 	/// <summary>
 	/// Static, so rockets from every missile booster at once avoid cells already in flight; a cell

@@ -1,3 +1,4 @@
+using Net;
 using UnityEngine;
 using System.Collections;
 using System.Text;

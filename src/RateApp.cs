@@ -1,5 +1,4 @@
-using Extenject;
-using Net.OpLogConnector;
+using static Net.OpLogConnector;
 using UnityEngine;
 using UnityEngine.UI;
 

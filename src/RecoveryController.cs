@@ -1,9 +1,6 @@
 using System;
 using System.Collections;
 using UnityEngine;
-using Extenject;
-using NodeCanvas.DialogueTrees;
-using ParadoxNotion.Design;
 
 /// <summary>
 /// Drives life recovery once a second and broadcasts "TimerSignal" so UI countdowns update.

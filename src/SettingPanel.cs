@@ -1,6 +1,6 @@
 using UnityEngine.UI;
 using UnityEngine;
-using Net.OpLogConnector;
+using static Net.OpLogConnector;
 using UnityEngine.SceneManagement;
 using LocalizationEditor;
 

@@ -1,10 +1,8 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using Logic;
 using Net;
 using System.Collections.Generic;
-using Core;
 
 public class Splash : MonoBehaviour
 {

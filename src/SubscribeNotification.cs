@@ -1,5 +1,5 @@
 using System;
-using Net.OpLogConnector;
+using static Net.OpLogConnector;
 using UnityEngine;
 using UnityEngine.UI;
 

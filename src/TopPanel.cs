@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Facebook.Unity;
-using Adv;
 
 public class TopPanel : MonoBehaviour
 {

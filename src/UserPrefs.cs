@@ -204,13 +204,13 @@ public static class UserPrefs
         }
     }
 
-    public static void IncCrystals(uint cnt, string reason, string subType, int reasonCnt)
+    public static void IncCrystals(uint cnt, string reason, string subType = null, int reasonCnt = 1)
     {
         crystals += cnt;
         new OpLogConnector.CrystalOpLog(reason, subType, reasonCnt, (int)cnt).Save(true, true);
     }
 
-    public static void DecCrystals(uint cnt, string reason, string subType, int reasonCnt)
+    public static void DecCrystals(uint cnt, string reason, string subType = null, int reasonCnt = 1)
     {
         crystals -= cnt;
         new OpLogConnector.CrystalOpLog(reason, subType, reasonCnt, -(int)cnt).Save(true, true);

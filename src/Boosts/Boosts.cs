@@ -1,10 +1,7 @@
 using System.Collections;
-using Common;
-using UI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using LevelT = Common.Level;
 using Random = UnityEngine.Random;
 
 namespace Boosts {

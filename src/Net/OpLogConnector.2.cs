@@ -179,7 +179,7 @@ namespace Net
 			public int coins;
 			public bool infinite;
 
-			public BoostOpLog (Boosts.BoostType booster, string reason, int delta, string subReason, int crystals, int coins, bool infinite) : base(".BoostOpLog", reason, delta)
+			public BoostOpLog (Boosts.BoostType booster, string reason, int delta, string subReason, int crystals = 0, int coins = 0, bool infinite = false) : base(".BoostOpLog", reason, delta)
 			{
 				this.crystals = crystals;
 				this.coins = coins;
@@ -304,7 +304,7 @@ namespace Net
 
 		public class LinkOpLog : TransferOplog {
 			public bool defer;
-			public LinkOpLog(string reason, bool defer) : base(".LinkOpLog", reason)
+			public LinkOpLog(string reason, bool defer = false) : base(".LinkOpLog", reason)
 			{
 				this.defer = defer;
 			}

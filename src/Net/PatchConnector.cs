@@ -2,7 +2,6 @@ using System.Collections;
 using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.Networking;
 using System;
 
 namespace Net

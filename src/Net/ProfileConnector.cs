@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Text;
 using System;
 using System.Linq;
-using UnityEngine.Networking;
 
 using LocalizationEditor;
 using UnityEngine.Advertisements;

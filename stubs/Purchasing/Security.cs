@@ -1,0 +1,46 @@
+// Stand-in for Unity IAP's receipt validation (UnityEngine.Purchasing.Security) and the key classes its tool
+// generates: a receipt is valid only if this store stand-in issued it for a paid purchase.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Purchasing.Security
+{
+    public interface IPurchaseReceipt
+    {
+        string productID { get; }
+        string transactionID { get; }
+    }
+    public class IAPSecurityException : Exception
+    {
+        public IAPSecurityException(string message) : base(message) { }
+    }
+
+    public class CrossPlatformValidator
+    {
+        class Receipt : IPurchaseReceipt
+        {
+            public string productID { get; set; }
+            public string transactionID { get; set; }
+        }
+        static readonly Dictionary<string, Receipt> issued = new Dictionary<string, Receipt>();
+        internal static void Issue(string receipt, string product, string transaction) =>
+            issued[receipt] = new Receipt { productID = product, transactionID = transaction };
+
+        public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId) { }
+
+        public IPurchaseReceipt[] Validate(string unityIAPReceipt)
+        {
+            if (unityIAPReceipt != null && issued.TryGetValue(unityIAPReceipt, out var r)) return new IPurchaseReceipt[] { r };
+            throw new IAPSecurityException("The receipt was not issued by this store.");
+        }
+    }
+
+    public static class GooglePlayTangle
+    {
+        public static byte[] Data() => new byte[0];
+    }
+    public static class AppleTangle
+    {
+        public static byte[] Data() => new byte[0];
+    }
+}
