@@ -107,6 +107,9 @@ namespace Example
             var active = SceneManager.GetActiveScene();
             sb.AppendLine("scenes: " + string.Join(", ", Enumerable.Range(0, SceneManager.sceneCount)
                 .Select(i => SceneManager.GetSceneAt(i)).Select(s => s.name + (s == active ? " (active)" : ""))));
+            foreach (var top in UnityEngine.Object.FindObjectsOfType<TopPanel>())
+                sb.AppendLine("top panel: " + string.Join(", ", top.GetComponentsInChildren<Text>()
+                    .Where(t => t.enabled && !string.IsNullOrWhiteSpace(t.text)).Select(t => t.name + " " + t.text)));
             foreach (var window in Windows())
             {
                 sb.AppendLine("window " + window.name + ":");

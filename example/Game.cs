@@ -14,6 +14,7 @@ namespace Example
             if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_SERVER_URL"))) return null;
             var server = new GameServer.Server();
             server.Start(0);
+            server.SetPricing(Shop.PricingJson);
             WWW.ServerOverride = "http://127.0.0.1:" + server.Port;
             return server;
         }
@@ -22,6 +23,7 @@ namespace Example
         public static void Setup()
         {
             Application.targetFrameRate = Mathf.RoundToInt(1 / Host.FrameStep);
+            Parts.RegisterAssets();
             SceneManager.Register("splash", SplashScenes.BuildSplash);
             SceneManager.Register("levelSplash", SplashScenes.BuildLevelSplash);
             SceneManager.Register("room", RoomScene.Build);

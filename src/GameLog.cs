@@ -127,6 +127,8 @@ class GameLog : MonoBehaviour {
 
 	IEnumerator WaitAndSaveLog() {
 		var turnCounter = GlobalCacheFinder.FindObjectOfType<TurnCounter>();
+		// A frame later, after the START record (its save clears the prefs) is made.
+		yield return null;
 		Save();
 		yield return new WaitUntil(
 			() =>

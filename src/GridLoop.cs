@@ -211,6 +211,7 @@ public class GridLoop : MonoBehaviour
 							while (cmd == null) {
 									if (fallAction.processAvailable) {
 											yield return MatchAndFall ();
+											_state = LoopState.WAIT_CMD;
 									} else {
 										var t = 0f;
 										while (t < 1f && cmd == null)

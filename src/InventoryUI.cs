@@ -79,6 +79,7 @@ public class InventoryUI : ShadeWindow
         foreach (var item in items.OrderBy(i => i.order))
         {
             var row = Instantiate(itemPrefab, content, false);
+            row.name = item.StrVal;
             var owned = item.owned;
             row.transform.Find("icon").GetComponent<Image>().sprite = owned || item.shadow == null ? item.icon : item.shadow;
             row.transform.Find("used").gameObject.SetActive(inUse(item));

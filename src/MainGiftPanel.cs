@@ -48,7 +48,7 @@ public class MainGiftPanel : MonoBehaviour
 
     public bool needAutoClaim
     {
-        get { return MainGiftService.NextGift != null && MainGiftService.NextGift.autoClaim; }
+        get { return MainGiftService.CanClaim && MainGiftService.NextGift.autoClaim; }
     }
 
     public void Claim()

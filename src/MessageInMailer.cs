@@ -33,9 +33,9 @@ public class MessageInMailer : MonoBehaviour
 
     private void Start()
     {
-        // SEND messages show a help entry: life content gets the life view, any other content the
-        // road block view.
-        if (msg.type == MessageService.MessageType.SEND)
+        // Requests show a help entry: life content gets the life view, any other content the road
+        // block view.
+        if (msg.type == MessageService.MessageType.REQUEST)
         {
             if (msg.content == MessageService.MessageContent.LIFE)
             {

@@ -29,7 +29,6 @@ public static class MessageService
     {
         REQUEST,
         GIFT,
-        SEND,
     }
 
     [Serializable]
@@ -304,8 +303,6 @@ public static class MessageService
 	            {
 	            	HealthPrefs.IncCount();
 	            }
-	        	// The full gift count is then added to count on top of the loop above.
-	        	HealthPrefs.count += (uint)healthGifts.Count();
 				bool result = false;
 				// Rewards are granted before the delete; if the delete fails they have already
 				// been applied.

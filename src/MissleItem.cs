@@ -178,6 +178,7 @@ public class MissleItem : BoostItem
 			// Rockets leave 0.2 s apart; the loop stops early once no target is left.
 			yield return new WaitForSeconds(0.2f);
 		}
+		SilentCollect(starCreated);
 	}
 
 	/// <summary>

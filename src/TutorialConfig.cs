@@ -31,13 +31,16 @@ public static class TutorialService {
 
     public static void Init(LevelDescriptor level) {
         config = TutorialConfig.GetByLvl(level.number);
+        if (config != null && new Tutorial.TutorialPrefs(config.name).finished) config = null;
         gridState = GlobalCacheFinder.FindObjectOfType<GridState>();
     }
 
     /// <summary>
-    /// Only the config is cleared, so later calls return false until Init runs again.
+    /// At the level's end the tutorial counts as finished and is not shown again; later calls
+    /// return false until Init runs again.
     /// </summary>
     public static void Fin() {
+        if (config != null) new Tutorial.TutorialPrefs(config.name).finished = true;
         config = null;
     }
 

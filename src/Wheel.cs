@@ -59,6 +59,9 @@ public class Wheel : ShadeWindow
         sectors.eulerAngles -= new Vector3(0f, 0f, 1f) * Random.Range(0, 360);
         animator = transform.Find("main").Find("content").GetComponent<Animator>();
         sectorColliders = sectors.GetComponentsInChildren<Collider2D>();
+        spin.onClick.AddListener(() => StartCoroutine(Spin()));
+        stop.onClick.AddListener(() => StartCoroutine(Stop()));
+        claim.onClick.AddListener(() => StartCoroutine(Claim()));
     }
 
     /// <summary>

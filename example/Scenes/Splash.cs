@@ -15,11 +15,11 @@ namespace Example
             {
                 typeof(Net.OpLogConnector), typeof(Net.ProfileConnector), typeof(Net.PatchConnector), typeof(PricingConnector),
                 typeof(Net.FriendConnector), typeof(FacebookConnector), typeof(Net.RemoteNotifier), typeof(Purchaser),
-                typeof(AvatarLoader), typeof(RecoveryController), typeof(LoaderCmap), typeof(SingletonObject),
+                typeof(RecoveryController), typeof(LoaderCmap), typeof(SingletonObject),
             })
                 managers.AddComponent(type);
-            Make.Obj("Music", null, typeof(AudioSource), typeof(BackgroundMusic), typeof(SingletonObject));
             Make.Obj("Sounds", null, typeof(AudioSource), typeof(EffectSound), typeof(SingletonObject));
+            Music.Track();
             var canvas = Make.Obj("Canvas", null, typeof(RectTransform), typeof(Canvas));
             Make.Obj("EventSystem", null, typeof(UnityEngine.EventSystems.EventSystem));
             var fb = Make.Button("FB", canvas.transform);

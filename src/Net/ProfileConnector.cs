@@ -274,11 +274,11 @@ namespace Net
                     else
                     {
                         SyncPrefs(resp);
-                        // Waits until something needs attention or a newer local profile change is
-                        // logged.
+                        // Waits until something needs attention, a newer local profile change is
+                        // logged, or a local edit (name, e-mail, password, avatar) waits to be pushed.
                         yield return new WaitUntil(() => 
                             !(connected && !needSocialConnect && !needSocialDisconnect && !needUnregister && string.IsNullOrEmpty(emailLogin) && !SceneManager.GetActiveScene().name.Equals("level"))
-                            || lastModifyingRecord < OpLogConnector.getLastModifyingRecord(OpLogConnector.ModGroup.PROFILE));
+                            || lastModifyingRecord < OpLogConnector.getLastModifyingRecord(OpLogConnector.ModGroup.PROFILE) || UserPrefs.modified);
                     }
                 }
                 else

@@ -31,6 +31,8 @@ namespace Net
         private void Start()
         {
             Broadcaster.Subscribe(gameObject, "ProfileIdChanged");
+            // The device schedules local notifications only while the player's setting allows them.
+            LocalNotifier.Allowed = () => UserPrefs.notifications;
 
             // The OneSignal setup runs once per process, even if more instances start.
             if (!initialized)

@@ -1,5 +1,5 @@
 // Stand-in for the device's local notifications: keeps what the game schedules in memory and prints each one
-// scheduled and cancelled. While Allowed says no (the player's toggle, wired by the host), nothing is scheduled.
+// scheduled and cancelled. While Allowed says no (the game points it at the player's setting), nothing is scheduled.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +13,7 @@ public static class LocalNotifier
         public DateTime at;
     }
 
-    /// <summary>Whether notifications may be scheduled; the host points it at the player's setting.</summary>
+    /// <summary>Whether notifications may be scheduled; the game points it at the player's setting.</summary>
     public static Func<bool> Allowed = () => true;
     static readonly List<Notification> asked = new List<Notification>();
     static readonly List<Notification> scheduled = new List<Notification>();

@@ -33,7 +33,7 @@ namespace Facebook.Unity
         public class Request { public string id, from, to, message; }
         static int nextRequest;
 
-        static FB() { Host.OnReset(() => { AccessToken.CurrentAccessToken = null; Requests.Clear(); }); }
+        static FB() { Host.OnReset(() => { AccessToken.CurrentAccessToken = null; Requests.Clear(); Friends.Clear(); }); }
 
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;

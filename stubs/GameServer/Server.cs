@@ -88,7 +88,14 @@ namespace GameServer
         {
             var server = new Server();
             server.Start(args.Length > 0 ? int.Parse(args[0]) : 5080);
-            Console.WriteLine("Game server stand-in on http://127.0.0.1:" + server.Port + "/ (Ctrl+C stops)");
+            // Level patches from a folder: "<lvl>.txt" or "<lvl>_<evt>.txt", the version on the first line, the level after it.
+            foreach (var f in args.Length > 1 ? Directory.GetFiles(args[1], "*.txt") : new string[0])
+            {
+                var n = Path.GetFileNameWithoutExtension(f).Split('_');
+                var lines = File.ReadAllText(f).Split('\n', 2);
+                server.AddPatch(int.Parse(n[0]), n.Length > 1 ? int.Parse(n[1]) : 0, lines[0].Trim(), lines.Length > 1 ? lines[1] : "");
+            }
+            Console.WriteLine("Game server stand-in on http://127.0.0.1:" + server.Port + "/ (Ctrl+C stops); usage: GameServer [port] [patch folder]");
             var done = new ManualResetEventSlim();
             Console.CancelKeyPress += (o, e) => { e.Cancel = true; done.Set(); };
             done.Wait();
@@ -152,6 +159,11 @@ namespace GameServer
         {
             if (version == null || version.Length != 10) throw new ArgumentException("version must have 10 characters");
             lock (gate) patches.Add(new Patch { lvl = lvl, evt = evt, version = version, patch = patch });
+        }
+
+        public void ClearPatches()
+        {
+            lock (gate) patches.Clear();
         }
 
         /// <summary>Pricing JSON in the client's PricingTransfer shape, for one country or (null) for all.</summary>
@@ -252,7 +264,8 @@ namespace GameServer
                 return (200, me == null ? "null" : Json(me));
             if (!Routes.Contains(key))
                 return (404, "");
-            if (me == null)
+            // Level patches are the same for everyone: the client asks for them before it has an account.
+            if (me == null && key != "patch3/list")
                 return (401, "");
 
             var req = text.StartsWith("{") || text.StartsWith("[") ? JsonNode.Parse(NoNaN(text)) : null;

@@ -1,11 +1,10 @@
 // Stand-in for the LocalizationEditor plug-in: looks keys up in one text table per language, shipped with the game
-// as Resources "localization/<lang>" (a JSON object of key → text). The language comes from the setting
-// GAME_LANGUAGE (default "en"); changing CurrentLocSet reloads the table and sends "LangChanged" to the scenes.
+// as the JSON files (objects of key → text) under Resources "localization/<lang>/". The language comes from the setting
+// GAME_LANGUAGE (default "en"); changing CurrentLocSet reloads the table and sends "LangChanged" to every object.
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace LocalizationEditor
 {
@@ -22,9 +21,8 @@ namespace LocalizationEditor
                 if (value == CurrentLocSet) return;
                 current = value;
                 table = null;
-                for (int i = 0; i < SceneManager.sceneCount; i++)
-                    foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects())
-                        root.BroadcastMessage("LangChanged", null, SendMessageOptions.DontRequireReceiver);
+                foreach (var go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+                    if (go.transform.parent == null) go.BroadcastMessage("LangChanged", null, SendMessageOptions.DontRequireReceiver);
             }
         }
 
@@ -33,8 +31,11 @@ namespace LocalizationEditor
         {
             if (table == null)
             {
-                var asset = Resources.Load<TextAsset>("localization/" + CurrentLocSet) ?? Resources.Load<TextAsset>("localization/en");
-                table = asset != null ? JsonConvert.DeserializeObject<Dictionary<string, string>>(asset.text) : new Dictionary<string, string>();
+                table = new Dictionary<string, string>();
+                var files = Resources.LoadAll<TextAsset>("localization/" + CurrentLocSet);
+                foreach (var file in files.Length > 0 ? files : Resources.LoadAll<TextAsset>("localization/en"))
+                    foreach (var pair in JsonConvert.DeserializeObject<Dictionary<string, string>>(file.text))
+                        table[pair.Key] = pair.Value;
             }
             string text;
             return key != null && table.TryGetValue(key, out text) ? text : string.Empty;

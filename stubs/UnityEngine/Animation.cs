@@ -19,6 +19,7 @@ namespace UnityEngine
             public string name, then, onEnd;
             public float length = 0.5f;
             public string[] conditions = new string[0];
+            public string[] shows = new string[0];
         }
         public readonly List<StateDef> states = new List<StateDef>();
 
@@ -32,6 +33,13 @@ namespace UnityEngine
         {
             states[states.Count - 1].then = next;
             states[states.Count - 1].onEnd = message;
+            return this;
+        }
+        /// <summary>The state last added keeps these children of the animator's object active while it plays (as a clip
+        /// animating their active flag); every other state leaves them inactive.</summary>
+        public AnimatorController Shows(params string[] children)
+        {
+            states[states.Count - 1].shows = children;
             return this;
         }
     }
@@ -130,6 +138,8 @@ namespace UnityEngine
         void Enter(AnimatorController.StateDef s, float time)
         {
             current = s; stateTime = time;
+            foreach (var child in Controller.states.SelectMany(x => x.shows).Distinct())
+                transform.Find(child)?.gameObject.SetActive(s.shows.Contains(child));
         }
 
         bool Holds(string condition)

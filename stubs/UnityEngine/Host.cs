@@ -221,8 +221,9 @@ namespace UnityEngine
         static void DestroyTree(GameObject go, bool top)
         {
             if (go.destroyed) return;
-            foreach (var c in go.components.ToArray()) if (!(c is Transform)) DestroyComponent(c);
+            // Children first, so a child's OnDestroy still finds its parents' components.
             foreach (Transform child in go.transform) DestroyTree(child.gameObject, false);
+            foreach (var c in go.components.ToArray()) if (!(c is Transform)) DestroyComponent(c);
             if (top)
             {
                 if (go.transform.parent != null) go.transform.parent.children.Remove(go.transform);
@@ -516,7 +517,8 @@ namespace UnityEngine
             if (v == null) return typeof(Object).IsAssignableFrom(declared) || declared.IsArray || declared.IsGenericType ? null : Skip;
             if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
             var type = v.GetType();
-            if (type.IsValueType || v is string) return v;
+            // A [Serializable] struct of the game's is copied field by field, so its references follow the copy.
+            if (v is string || type.IsValueType && (type.IsPrimitive || type.IsEnum || BuiltIn(type) || !type.IsDefined(typeof(SerializableAttribute), false))) return v;
             if (v is Array a)
             {
                 var na = Array.CreateInstance(type.GetElementType(), a.Length);
@@ -534,7 +536,7 @@ namespace UnityEngine
                 return nl;
             }
             if (type.IsDefined(typeof(SerializableAttribute), false) && !type.IsAbstract && (BuiltIn(type) || type.Assembly != typeof(int).Assembly)
-                && type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                && (type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null))
             {
                 var nv = Activator.CreateInstance(type, true);
                 CopyFields(v, nv, map);

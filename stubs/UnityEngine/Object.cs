@@ -279,22 +279,24 @@ namespace UnityEngine
     /// <summary>Calls a method by name on a behaviour: any visibility, none or one argument; a coroutine method is started.</summary>
     public static class Messages
     {
-        static readonly Dictionary<(Type, string, int), MethodInfo> cache = new Dictionary<(Type, string, int), MethodInfo>();
+        static readonly Dictionary<(Type, string, int, Type), MethodInfo> cache = new Dictionary<(Type, string, int, Type), MethodInfo>();
         const BindingFlags All = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        public static MethodInfo Find(Type type, string name, int argCount)
+        /// <summary>With argType, only a one-argument overload that takes it (e.g. StartCoroutine(string) wired in a scene).</summary>
+        public static MethodInfo Find(Type type, string name, int argCount, Type argType = null)
         {
-            var key = (type, name, argCount);
+            var key = (type, name, argCount, argType);
             if (cache.TryGetValue(key, out var m)) return m;
             for (var t = type; t != null && m == null; t = t.BaseType)
-                m = t.GetMethods(All | BindingFlags.DeclaredOnly).FirstOrDefault(x => x.Name == name && x.GetParameters().Length == argCount && !x.IsGenericMethodDefinition);
+                m = t.GetMethods(All | BindingFlags.DeclaredOnly).FirstOrDefault(x => x.Name == name && x.GetParameters().Length == argCount && !x.IsGenericMethodDefinition
+                    && (argType == null || x.GetParameters()[0].ParameterType.IsAssignableFrom(argType)));
             return cache[key] = m;
         }
 
         /// <summary>Returns whether a method of that name was found.</summary>
         public static bool Invoke(MonoBehaviour target, string name, object arg)
         {
-            var m = (arg != null ? Find(target.GetType(), name, 1) : null) ?? Find(target.GetType(), name, 0) ?? Find(target.GetType(), name, 1);
+            var m = (arg != null ? Find(target.GetType(), name, 1, arg.GetType()) ?? Find(target.GetType(), name, 1) : null) ?? Find(target.GetType(), name, 0) ?? Find(target.GetType(), name, 1);
             if (m == null) return false;
             var ps = m.GetParameters();
             object[] args = new object[0];

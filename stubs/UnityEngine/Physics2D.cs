@@ -1,7 +1,7 @@
-// Stand-in for the Unity engine's 2D physics: rigid bodies turn under torque and angular drag (a body keeps its
-// position, as if pinned at its centre of mass), and colliders that start or stop overlapping send
-// OnTriggerEnter2D/Exit2D (when either is a trigger) or OnCollisionEnter2D/Exit2D. Contacts are detected only;
-// colliders do not push each other.
+// Stand-in for the Unity engine's 2D physics: rigid bodies turn under torque, gravity and angular drag (a body keeps
+// its position, as if pinned at its HingeJoint2D's anchor, else at its centre of mass), and colliders that start or
+// stop overlapping send OnTriggerEnter2D/Exit2D (when either is a trigger) or OnCollisionEnter2D/Exit2D. Contacts are
+// detected only; colliders do not push each other.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -20,7 +20,8 @@ namespace UnityEngine
         public Vector2 centerOfMass;
 
         Vector2 WorldCentre => transform.TransformPoint(centerOfMass);
-        /// <summary>Unless set, that of the attached colliders' shapes (uniform density) about the centre of mass.</summary>
+        Vector2 Pivot => GetComponent<HingeJoint2D>() is HingeJoint2D h ? (Vector2)transform.TransformPoint(h.anchor) : WorldCentre;
+        /// <summary>Unless set, that of the attached colliders' shapes (uniform density) about the pivot.</summary>
         public float inertia
         {
             get
@@ -28,7 +29,7 @@ namespace UnityEngine
                 if (inertiaSet >= 0) return inertiaSet;
                 float area = 0, moment = 0;
                 foreach (var c in GetComponentsInChildren<Collider2D>())
-                    if (c.attachedRigidbody == this) Physics2D.AddMass(c, WorldCentre, ref area, ref moment);
+                    if (c.attachedRigidbody == this) Physics2D.AddMass(c, Pivot, ref area, ref moment);
                 return area > 0 ? mass * moment / area : 0;
             }
             set { inertiaSet = value; }
@@ -43,11 +44,19 @@ namespace UnityEngine
 
         internal void Integrate(float dt)
         {
+            var pivot = Pivot;
+            torque += (WorldCentre.x - pivot.x) * mass * -9.81f; // Unity's default gravity pulls the centre of mass down
             if (torque != 0) angularVelocity += Turn(torque) * dt;
             torque = 0;
             angularVelocity *= 1 / (1 + dt * angularDrag);
-            if (angularVelocity != 0) transform.RotateAround(WorldCentre, Vector3.forward, angularVelocity * dt);
+            if (angularVelocity != 0) transform.RotateAround(pivot, Vector3.forward, angularVelocity * dt);
         }
+    }
+
+    /// <summary>Pins its body at a local point, which the body turns about.</summary>
+    public class HingeJoint2D : Behaviour
+    {
+        public Vector2 anchor;
     }
 
     public abstract class Collider2D : Behaviour

@@ -54,7 +54,12 @@ namespace UnityEngine
             registered[path] = asset;
             paths[asset] = path;
         }
-        internal static void Reset() { registered.Clear(); loadedFiles.Clear(); paths.Clear(); }
+        /// <summary>A new launch: the assets of the last one are gone, also for the game's static caches.</summary>
+        internal static void Reset()
+        {
+            foreach (var o in registered.Values.Concat(loadedFiles.Values)) o.destroyed = true;
+            registered.Clear(); loadedFiles.Clear(); paths.Clear();
+        }
         internal static string PathOf(Object o) => o != null && paths.TryGetValue(o, out var p) ? p : null;
 
         public static Object Load(string path) => Load(path, typeof(Object));

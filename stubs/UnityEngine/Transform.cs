@@ -165,8 +165,9 @@ namespace UnityEngine
         public void LookAt(Vector3 target) { var d = target - position; if (d != Vector3.zero) rotation = Quaternion.LookRotation(d); }
 
         public T GetComponentInChildren<T>(bool includeInactive = false) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
+        // The object itself is always searched, active or not; its children only when active (or includeInactive).
         public Component GetComponentInChildren(Type type, bool includeInactive = false) =>
-            Walk(includeInactive).SelectMany(t => t.gameObject.components).FirstOrDefault(c => Alive(c) && type.IsInstanceOfType(c));
+            new[] { this }.Concat(Walk(includeInactive)).SelectMany(t => t.gameObject.components).FirstOrDefault(c => Alive(c) && type.IsInstanceOfType(c));
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
             Walk(includeInactive).SelectMany(t => t.gameObject.components.ToArray()).Where(c => Alive(c) && c is T).Cast<T>().ToArray();
         public T GetComponentInParent<T>()

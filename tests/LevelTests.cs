@@ -1,0 +1,200 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Tests
+{
+    public class LevelTests
+    {
+        static GridState Grid => Object.FindObjectOfType<GridState>();
+        static GridLoop Loop => Object.FindObjectOfType<GridLoop>();
+        static TurnCounter Turns => Object.FindObjectOfType<TurnCounter>();
+        static Collector Goals => Object.FindObjectOfType<Collector>();
+
+        /// <summary>A player whose current level is the one given, waiting for a move once the level has opened.</summary>
+        static void Open(uint level)
+        {
+            Harness.Fresh();
+            // Configs the game keeps from an earlier test name assets of an engine since reset.
+            foreach (var (type, field) in new[] { (typeof(ItemFactoryConfig), "instance"), (typeof(CatConf), "configs"), (typeof(Boosts.BoostsConfig), "instance") })
+                type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            UserPrefs.currentLevel = level;
+            Example.Game.Setup();
+            Harness.RunUntil(() => SceneManager.GetActiveScene().name == "level" && Object.FindObjectOfType<BaseUIInit>().completed);
+            Settle();
+        }
+
+        /// <summary>Runs until the board is at rest and the loop waits for a move.</summary>
+        static bool Settled => Loop.state == GridLoop.LoopState.WAIT_CMD && Loop.cmd == null && Grid.idle
+            && !Grid.collecting && !Loop.GetComponent<ItemFall>().processAvailable;
+        static void Settle() => Harness.RunUntil(() => Settled);
+
+        static void Swipe(Cell from, Cell to)
+        {
+            var dir = to.row > from.row ? "down" : to.row < from.row ? "up" : to.column > from.column ? "right" : "left";
+            new Example.Commands(TextWriter.Null).Run($"swipe {from.row} {from.column} {dir}");
+        }
+
+        /// <summary>Taps a button as soon as its window takes input.</summary>
+        static void Tap(string path) => Harness.RunUntil(() => GameObject.Find(path) is GameObject go && UnityEngine.EventSystems.Pointer.Tap(go));
+
+        /// <summary>A swap the board offers: one that lines up the goal's colour (①) or, if not goal, one that does not.</summary>
+        static void Move(bool goal)
+        {
+            var move = Loop.GetComponent<CombinationAnalyzer>().Where(m => m.src != m.dst)
+                .OrderBy(m => m.line.Any(i => i.type == ItemType.BASE1) == goal ? 0 : 1).First();
+            Swipe(move.src, move.dst);
+        }
+
+        /// <summary>Puts a new piece of the type into the cell, in place of the one there.</summary>
+        static void Put(int row, int column, ItemType type)
+        {
+            var cell = Grid[row, column];
+            cell.item.SilentCollect(true);
+            var item = Object.FindObjectOfType<ItemFactory>().Create(type);
+            item.transform.position = cell.transform.position;
+            item.cell = cell;
+        }
+
+        /// <summary>Fills the board with the colours ② to ⑥ so that no line or square exists.</summary>
+        static void Pattern()
+        {
+            foreach (var cell in Grid.ToArray())
+                Put(cell.row, cell.column, ItemType.BASE2 + (cell.row + 2 * cell.column) % 5);
+            Settle();
+        }
+
+        [Fact]
+        public void WinningLevelOneCreditsCoinsAndGoesBackToRoom()
+        {
+            Open(1);
+            Assert.Equal(6, Turns.turns);
+            var crystals = UserPrefs.crystals;
+            // Three and more in a line of the goal's colour, as long as the board has them, until the goal is met.
+            while (!Goals.completed)
+            {
+                // A short board gets more turns, as if they were bought.
+                if (Turns.turns == 1) Turns.turns = 6;
+                int turns = Turns.turns;
+                uint left = Goals.children[0].target - Goals.children[0].collected;
+                Move(true);
+                Harness.RunUntil(() => Goals.completed || Settled);
+                Assert.True(Goals.completed || Turns.turns == turns - 1);
+                Assert.Equal(System.Math.Max(0, (int)(Goals.children[0].target - Goals.children[0].collected)).ToString(),
+                    Goals.children[0].GetComponentInChildren<UnityEngine.UI.Text>().text);
+            }
+            var panel = GameObject.Find("Canvas/VictoryUI");
+            Harness.RunUntil(() => panel.transform.Find("Panel").gameObject.activeSelf);
+            var coins = Object.FindObjectOfType<CoinCollector>().CoinCount;
+            Harness.RunUntil(() => UserPrefs.crystals == crystals + coins);
+            Assert.Equal(0, Turns.turns);
+            Assert.Equal(2u, UserPrefs.lastLevel);
+            Tap("Canvas/VictoryUI/Panel/Tap");
+            Harness.RunUntil(() => SceneManager.GetActiveScene().name == "room" && SceneManager.sceneCount == 1);
+        }
+
+        [Fact]
+        public void LosingSpendsALifeAndOffersARetry()
+        {
+            Open(1);
+            var lives = HealthPrefs.count;
+            Turns.turns = 1;
+            Move(false);
+            Harness.RunUntil(() => UIManager.Active<BuyTurns>());
+            Assert.Equal(0, Turns.turns);
+            Assert.False(Goals.completed);
+            Tap("Canvas/BuyTurns(Clone)/Close");
+            Harness.RunUntil(() => UIManager.Active<MenuRetry>());
+            Assert.Equal(lives - 1, HealthPrefs.count);
+            Assert.Equal(1u, UserPrefs.lastLevel);
+            Tap("Canvas/MenuRetry(Clone)/Retry");
+            Harness.RunUntil(() => UIManager.Active<MenuPlay>() && !UIManager.Active<MenuRetry>());
+        }
+
+        [Fact]
+        public void SwapWithoutMatchIsUndoneAndCostsNoTurn()
+        {
+            Open(1);
+            Pattern();
+            int turns = Turns.turns;
+            AbstractItem a = Grid[2, 2].item, b = Grid[2, 3].item;
+            Swipe(Grid[2, 2], Grid[2, 3]);
+            Settle();
+            Assert.Same(a, Grid[2, 2].item);
+            Assert.Same(b, Grid[2, 3].item);
+            Assert.Equal(turns, Turns.turns);
+            // A swap that makes a line costs one turn.
+            Put(1, 3, a.type);
+            Put(3, 3, a.type);
+            Settle();
+            Swipe(Grid[2, 2], Grid[2, 3]);
+            Settle();
+            Assert.Equal(turns - 1, Turns.turns);
+        }
+
+        /// <summary>The shapes a swap of (3,2) to the right can make, the pieces they take and the bonus they leave.</summary>
+        [Theory]
+        [InlineData("line3", 3, ItemType.ANY)]
+        [InlineData("line4", 4, ItemType.CROSS)]
+        [InlineData("line5", 5, ItemType.FLYER)]
+        [InlineData("cross", 5, ItemType.BOMB)]
+        [InlineData("square", 4, ItemType.FLAPPER)]
+        public void MatchShapes(string shape, int taken, ItemType bonus)
+        {
+            Open(1);
+            Pattern();
+            var c = ItemType.BASE1;
+            // The piece at (3,2) moves to (3,3); the others wait there for it.
+            Put(3, 2, c);
+            var others = new (int, int)[][]
+            {
+                new[] { (2, 3), (4, 3) },
+                new[] { (1, 3), (2, 3), (4, 3) },
+                new[] { (1, 3), (2, 3), (4, 3), (5, 3) },
+                new[] { (3, 4), (3, 5), (4, 3), (5, 3) },
+                new[] { (2, 3), (2, 4), (3, 4) },
+            }[new[] { "line3", "line4", "line5", "cross", "square" }.ToList().IndexOf(shape)];
+            foreach (var (r, col) in others) Put(r, col, c);
+            Settle();
+            Assert.False(Loop.GetComponent<CombinationAnalyzer>().IsMatchAvailable());
+            uint before = Goals.children[0].collected;
+            // Drop-down pieces refill the board: they never match, so nothing more is taken.
+            Object.FindObjectOfType<ItemFactory>().itemsToSpawn.AddRange(Enumerable.Repeat(ItemType.DROPDOWN, 10));
+            Swipe(Grid[3, 2], Grid[3, 3]);
+            Settle();
+            Assert.Equal(before + taken, Goals.children[0].collected);
+            if (bonus != ItemType.ANY)
+                Assert.Single(Grid.items.Where(i => i.type == bonus));
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void PiecesFallIntoGapsThroughPortalsAndIntoHoles()
+        {
+            Open(3);
+            Pattern();
+            // A gap: the pieces above move down one, and the source refills the top: with the drop-down piece, as the
+            // level wants one on the board.
+            var above = Enumerable.Range(0, 2).Select(r => Grid[r, 1].item).ToArray();
+            Grid[2, 1].item.SilentCollect(true);
+            Settle();
+            Assert.Equal(above, new[] { Grid[1, 1].item, Grid[2, 1].item });
+            Assert.Equal(ItemType.DROPDOWN, Grid[0, 1].item.type);
+            // The cell under the missing cell of column 4 fills through the portal from the cell over it.
+            var type = Grid[3, 4].item.type;
+            Grid[5, 4].item.SilentCollect(true);
+            Settle();
+            Assert.Equal(type, Grid[5, 4].item.type);
+            // The drop-down piece falls to the holes of the bottom row and counts for its goal.
+            for (int r = 1; r < 9; r++) Grid[r, 1].item.SilentCollect(true);
+            Harness.RunUntil(() => Goals.children[0].collected == 1);
+            Settle();
+            Assert.Single(Grid.items.Where(i => i.type == ItemType.DROPDOWN));
+            Assert.Empty(Host.Errors);
+        }
+    }
+}
