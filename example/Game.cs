@@ -8,11 +8,12 @@ namespace Example
     public static class Game
     {
         /// <summary>Starts the game server stand-in on a free loopback port and points every request at it,
-        /// unless the setting GAME_SERVER_URL already names a server.</summary>
+        /// unless the setting GAME_SERVER_URL already names a server. Its accounts are kept beside the saves, so a
+        /// restart finds the player's account again.</summary>
         public static GameServer.Server StartServer()
         {
             if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GAME_SERVER_URL"))) return null;
-            var server = new GameServer.Server();
+            var server = new GameServer.Server { StateFile = System.IO.Path.Combine(Application.persistentDataPath, "server-stand-in.json") };
             server.Start(0);
             server.SetPricing(Shop.PricingJson);
             WWW.ServerOverride = "http://127.0.0.1:" + server.Port;

@@ -54,7 +54,6 @@ namespace Tests
             Type("Canvas/LorvinoProfile/Create/Email", email);
             Type("Canvas/LorvinoProfile/Create/Password", password);
             Type("Canvas/LorvinoProfile/Create/Confirm", password);
-            Tap("Canvas/LorvinoProfile/Create/Rules/Accept");
             Tap("Canvas/LorvinoProfile/Create/Registration");
         }
 

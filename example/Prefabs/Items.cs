@@ -52,9 +52,9 @@ namespace Example
         }
 
         /// <summary>A bonus booster: a piece with its appear effect and the parts its kind names.</summary>
-        static GameObject Booster<T>(ItemType type, GameObject appear, System.Func<T, (string, object)[]> parts = null) where T : BoostItem
+        static GameObject Booster<T>(ItemType type, GameObject appear, GameObject collecting, System.Func<T, (string, object)[]> parts = null) where T : BoostItem
         {
-            var b = Piece<T>(type, null);
+            var b = Piece<T>(type, collecting);
             Make.Set(b, ("appearEffect", appear.GetComponent<AppearEffectBehaviour>()));
             if (parts != null) Make.Set(b, parts(b));
             return b.gameObject;
@@ -78,10 +78,10 @@ namespace Example
                     ItemType.BASE1, ItemType.BASE2, ItemType.BASE3, ItemType.BASE4, ItemType.BASE5, ItemType.BASE6,
                 }.Select(t => Piece<CollectableItem>(t, collecting).gameObject)
                 .Append(Piece<DropdownItem>(ItemType.DROPDOWN, collecting).gameObject)
-                .Append(Booster<FlapperItem>(ItemType.CROSS, appear))
-                .Append(Booster<BombItem>(ItemType.BOMB, appear, b => new[] { F("explosion", Make.Obj("explosion", b.transform)) }))
-                .Append(Booster<BirdBoostItem>(ItemType.FLYER, appear, b => new[] { F("colours", new[] { Color.red, Color.green, Color.blue }), F("bublePrefab", Bubble()) }))
-                .Append(Booster<MissleItem>(ItemType.FLAPPER, appear, m =>
+                .Append(Booster<FlapperItem>(ItemType.CROSS, appear, collecting))
+                .Append(Booster<BombItem>(ItemType.BOMB, appear, collecting, b => new[] { F("explosion", Make.Obj("explosion", b.transform)) }))
+                .Append(Booster<BirdBoostItem>(ItemType.FLYER, appear, collecting, b => new[] { F("colours", new[] { Color.red, Color.green, Color.blue }), F("bublePrefab", Bubble()) }))
+                .Append(Booster<MissleItem>(ItemType.FLAPPER, appear, collecting, m =>
                 {
                     m.gameObject.AddComponent<mygame.AircraftMachine>();
                     return new[]

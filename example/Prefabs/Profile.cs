@@ -31,7 +31,7 @@ namespace Example
             var ct = create.transform;
             var rules = Make.Obj("Rules", ct, typeof(RectTransform));
             Make.Button("Terms", rules.transform, profile, "OpenRules");
-            var accept = Make.Toggle("Accept", rules.transform);
+            var accept = Make.Toggle("Accept", rules.transform, true);
             accept.onValueChanged.AddPersistentListener(c, "ChangeValue");
             var savePanel = Make.Obj("SavePanel", ct, typeof(RectTransform));
             Make.Button("Logout", savePanel.transform, c, "Disconnect");

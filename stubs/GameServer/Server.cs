@@ -113,6 +113,7 @@ namespace GameServer
                 probe.Stop();
             }
             Port = port;
+            if (StateFile != null) lock (gate) Load();
             listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
@@ -138,6 +139,24 @@ namespace GameServer
         }
 
         // ---- host and test side ----
+
+        /// <summary>When set, the accounts and messages are kept in this file: read at Start, written after each request,
+        /// so a server started again goes on where it stopped (as the real one would).</summary>
+        public string StateFile;
+        class State { public List<Account> accounts; public List<Message> messages; public long nextAccount, nextMessage; }
+
+        void Save() =>
+            File.WriteAllText(StateFile, JsonSerializer.Serialize(new State { accounts = accounts.Values.ToList(), messages = messages, nextAccount = nextAccount, nextMessage = nextMessage }, JsonOpts));
+
+        void Load()
+        {
+            if (!File.Exists(StateFile)) return;
+            var state = JsonSerializer.Deserialize<State>(File.ReadAllText(StateFile), JsonOpts);
+            foreach (var a in state.accounts) accounts[a.id] = a;
+            messages.AddRange(state.messages);
+            nextAccount = state.nextAccount;
+            nextMessage = state.nextMessage;
+        }
 
         public Account Register()
         {
@@ -226,6 +245,7 @@ namespace GameServer
                         string body;
                         (status, body) = Route(path, text, ctx.Request.Headers["Authorization"], ctx.Request.RemoteEndPoint?.Address.ToString());
                         output = Encoding.UTF8.GetBytes(body ?? "");
+                        if (StateFile != null) Save();
                     }
                 }
             }
