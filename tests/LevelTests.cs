@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -19,9 +18,8 @@ namespace Tests
         static void Open(uint level)
         {
             Harness.Fresh();
-            // Configs the game keeps from an earlier test name assets of an engine since reset.
-            foreach (var (type, field) in new[] { (typeof(ItemFactoryConfig), "instance"), (typeof(CatConf), "configs"), (typeof(Boosts.BoostsConfig), "instance") })
-                type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // The item config of an earlier test names the prefabs of an engine since reset.
+            typeof(ItemFactoryConfig).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             UserPrefs.currentLevel = level;
             Example.Game.Setup();
             Harness.RunUntil(() => SceneManager.GetActiveScene().name == "level" && Object.FindObjectOfType<BaseUIInit>().completed);

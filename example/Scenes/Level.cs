@@ -1,7 +1,6 @@
 // The level scene: the board, its factories and rules, the goals and turns, and the level's UI. Each area adds its
 // part under the window canvas (see Parts).
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace Example
 {
