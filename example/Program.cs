@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace Example
 {
@@ -15,6 +16,9 @@ namespace Example
         public static int Main(string[] args)
         {
             var server = Game.StartServer();
+            SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine("scene loaded: " + scene.name);
+            SceneManager.sceneUnloaded += scene => Console.WriteLine("scene unloaded: " + scene.name);
+            SceneManager.activeSceneChanged += (old, now) => { if (now.IsValid()) Console.WriteLine("active scene: " + now.name); };
             Game.Setup();
             var lines = new BlockingCollection<string>();
             var reader = new Thread(() =>

@@ -43,6 +43,7 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
+        public static event Action<Scene, Scene> activeSceneChanged;
 
         /// <summary>Host: registers a scene; the builder creates the objects that the scene holds.</summary>
         public static void Register(string name, Action build)
@@ -55,7 +56,7 @@ namespace UnityEngine.SceneManagement
         {
             builders.Clear(); buildOrder.Clear(); loaded.Clear(); pending.Clear();
             active = building = dontDestroy = null;
-            sceneLoaded = null; sceneUnloaded = null;
+            sceneLoaded = null; sceneUnloaded = null; activeSceneChanged = null;
         }
 
         internal static SceneData DontDestroyScene =>
@@ -81,7 +82,7 @@ namespace UnityEngine.SceneManagement
         public static bool SetActiveScene(Scene scene)
         {
             if (scene.data == null || !scene.data.loaded) return false;
-            active = scene.data;
+            SetActive(scene.data);
             return true;
         }
         public static Scene GetSceneAt(int index) => new Scene(loaded[index]);
@@ -133,7 +134,7 @@ namespace UnityEngine.SceneManagement
             try { builders[name](); }
             finally { building = null; }
             scene.ready = true;
-            if (mode == LoadSceneMode.Single || active == null || !active.loaded) active = scene;
+            if (mode == LoadSceneMode.Single || active == null || !active.loaded) SetActive(scene);
             foreach (var root in scene.roots.ToList()) Host.ActivateTree(root);
             sceneLoaded?.Invoke(new Scene(scene), mode);
         }
@@ -144,8 +145,16 @@ namespace UnityEngine.SceneManagement
             s.loaded = false;
             loaded.Remove(s);
             foreach (var root in s.roots.ToList()) Object.DestroyImmediate(root);
-            if (active == s) active = loaded.FirstOrDefault();
+            if (active == s) SetActive(loaded.FirstOrDefault());
             sceneUnloaded?.Invoke(new Scene(s));
+        }
+
+        static void SetActive(SceneData s)
+        {
+            if (s == active) return;
+            var old = active;
+            active = s;
+            activeSceneChanged?.Invoke(new Scene(old), new Scene(s));
         }
     }
 }
