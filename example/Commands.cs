@@ -28,6 +28,7 @@ namespace Example
                     case "quit": return false;
                     case "wait": Host.Run(Seconds(parts[1])); break;
                     case "show": output.Write(Show()); break;
+                    case "tap" when parts.Length == 3: TapCell(int.Parse(parts[1]), int.Parse(parts[2])); break;
                     case "tap": Tap(Find(parts[1])); break;
                     case "hold": Hold(Find(parts[1]), Seconds(parts[2])); break;
                     case "type": Type(Find(parts[1]), string.Join(" ", parts.Skip(2))); break;
@@ -72,6 +73,16 @@ namespace Example
             var field = go.GetComponent<InputField>() ?? throw new ArgumentException(go.name + " has no input field");
             field.text = text;
             field.onEndEdit.Invoke(text);
+            Host.Frame();
+        }
+
+        /// <summary>Taps a board cell (twice in a row is a double tap).</summary>
+        void TapCell(int row, int column)
+        {
+            var grid = UnityEngine.Object.FindObjectOfType<GridState>() ?? throw new InvalidOperationException("no board");
+            var cell = grid[row, column] ?? throw new ArgumentException("no cell at " + row + " " + column);
+            var events = UnityEngine.Object.FindObjectOfType<GridEvents>();
+            Pointer.Up(Pointer.Down(events.gameObject, Camera.main.WorldToScreenPoint(cell.transform.position)));
             Host.Frame();
         }
 

@@ -26,8 +26,8 @@ public class Advisor : MonoBehaviour {
     }
 
     /// <summary>
-    /// The coroutine is stepped by hand once per LateUpdate, not through StartCoroutine. Yielded
-    /// WaitUntil objects therefore do not block; each MoveNext simply runs to the next yield.
+    /// The coroutine is stepped by hand once per LateUpdate, not through StartCoroutine, so it waits
+    /// by looping on plain yields.
     /// </summary>
     private void LateUpdate() {
         for (int i = 0; i < coroutines.Length; i++) {
@@ -38,7 +38,7 @@ public class Advisor : MonoBehaviour {
     private IEnumerator HighLightMove() {
         BaseUIInit bui = GlobalCacheFinder.FindObjectOfType<BaseUIInit>();
         while(enabled) {
-            yield return new WaitUntil(() => gridLoop.state == GridLoop.LoopState.WAIT_CMD && bui.completed);
+            while(gridLoop.state != GridLoop.LoopState.WAIT_CMD || !bui.completed) yield return null;
             currentDelay = delay;
             // The idle timer aborts as soon as the grid leaves WAIT_CMD, and the wait starts over.
             while(currentDelay > 0 && gridLoop.state == GridLoop.LoopState.WAIT_CMD) {

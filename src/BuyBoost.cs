@@ -4,8 +4,7 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Sells a boost for crystals at its in-game price (named after the boost type; PricingConnector falls back
-/// to "BOOST"): the entry's amount of charges, or with infinite that many hours of unlimited use (priced as
-/// "TYPE_INFINITE"). Short of crystals the shop opens and nothing is bought.
+/// to "BOOST"): the entry's amount of charges. Short of crystals the shop opens and nothing is bought.
 /// </summary>
 public class BuyBoost : ShadeWindow
 {
@@ -25,23 +24,22 @@ public class BuyBoost : ShadeWindow
     private Text price;
 
     private Boosts.BoostType type;
-    private bool infinite;
 
     private PricingConnector.InGamePriceEntryTransfer offer
     {
-        get { return PricingConnector.GetInGamePricing(type + (infinite ? "_INFINITE" : string.Empty)).entries[0]; }
+        get { return PricingConnector.GetInGamePricing(type.ToString()).entries[0]; }
     }
 
-    public void Show(Boosts.BoostType type, bool infinite)
+    /// <summary>Every caller passes false for the second argument; nothing tells what true would mean.</summary>
+    public void Show(Boosts.BoostType type, bool unused)
     {
         this.type = type;
-        this.infinite = infinite;
         var cfg = Boosts.BoostsConfig.Instance[type];
         icon.sprite = cfg.sprite;
         caption.text = cfg.name;
         description.text = cfg.description;
         var o = offer;
-        amount.text = string.Format(LEManager.GetLocString(infinite ? "BuyBoost/hours" : "BuyBoost/amount"), o.amount);
+        amount.text = string.Format(LEManager.GetLocString("BuyBoost/amount"), o.amount);
         price.text = o.cost.ToString();
         Show();
     }
@@ -55,15 +53,7 @@ public class BuyBoost : ShadeWindow
             return;
         }
         UserPrefs.DecCrystals((uint)o.cost, "BOOST", type.ToString());
-        var prefs = new BoostPrefs(type);
-        if (infinite)
-        {
-            prefs.IncInfinite("BUY", o.amount, null, o.cost, 0);
-        }
-        else
-        {
-            prefs.IncCount("BUY", o.amount, null, o.cost, 0);
-        }
+        new BoostPrefs(type).IncCount("BUY", o.amount, null, o.cost, 0);
         Broadcaster.Broadcast("PlayOneShot", "Buy_Shop");
         base.Close();
     }

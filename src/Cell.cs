@@ -74,7 +74,11 @@ public class Cell : MonoBehaviour
       if (cover == CellCoverType.DOUBLE_COOKIE)
         SetCover(CellCoverType.DOUBLE_COOKIE_BROKEN);
       else
+      {
+        // The cookie goals count a cover once it is gone.
+        Broadcaster.Broadcast("ItemCollected", cover == CellCoverType.COOKIE ? ItemType.COOKIE : ItemType.DOUBLE_COOKIE);
         SetCover(CellCoverType.NONE);
+      }
     }
   }
   

@@ -65,7 +65,6 @@ public class ContainerItem : BreakableItem, IBoostThirdImpact
         }
         coveredItem.Setup(containedType, containedState);
       }
-      SilentCollect(ignoreCnt: false, multiplier: 1);
       return replacement;
     }
 

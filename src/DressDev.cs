@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -19,6 +20,6 @@ public class DressDev : MonoBehaviour
         // Gives each outfit to the cat of its CatPrefab; if two cats share a prefab, the first
         // match is used.
         foreach (var d in DressConf.Configs)
-            DressPrefs.SetDress(d.Key, d.Value.CatPrefab.CatName);
+            DressPrefs.SetDress(d.Key, CatConf.Configs.Values.First(c => c.Prefab == d.Value.CatPrefab).CatName);
     }
 }

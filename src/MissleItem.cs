@@ -108,6 +108,8 @@ public class MissleItem : BoostItem
 		// collected gives 6/1 - 1 = 5.
 		int cnt = 6 * multiplier / (multiplierMatchableCollectedCount + 1) - 1;
 		bool starCreated = CreateTargetStar(0);
+		// Rockets still to burst; the booster leaves, and the board may fall, only after the last one.
+		int flying = 0;
 
 		for (int i = 0; i < cnt; ++i)
 		{
@@ -135,6 +137,7 @@ public class MissleItem : BoostItem
                 used.Add(t);
 				missle.Launch(t.transform, delegate
 				{
+					flying--;
 					used.Remove(t);
 
                     ThirdImpact(t, t.transform.position);
@@ -161,6 +164,7 @@ public class MissleItem : BoostItem
                 used.Add(k);
                 missle.Launch(k.transform, delegate
 				{
+                    flying--;
                     used.Remove(k);
 
                     if (k.item == null && jammed)
@@ -175,9 +179,11 @@ public class MissleItem : BoostItem
 					missle.gameObject.PoolRelease();
 				});
 			}
+			flying++;
 			// Rockets leave 0.2 s apart; the loop stops early once no target is left.
 			yield return new WaitForSeconds(0.2f);
 		}
+		yield return new WaitWhile(() => flying > 0);
 		SilentCollect(starCreated);
 	}
 

@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// The one window of each type: found in the loaded scenes (open or not), or made from its prefab
-/// (Resources "windows/TypeName") under the active scene's window canvas when there is none.
+/// (Resources "windows/TypeName") under a window canvas when there is none.
 /// </summary>
 public static class UIManager
 {
@@ -35,11 +35,14 @@ public static class UIManager
         return all.FirstOrDefault(w => w.gameObject.scene == active) ?? all.FirstOrDefault();
     }
 
+    /// <summary>
+    /// The window canvas of the active scene, else of the level or room being loaded beside it.
+    /// </summary>
     static Transform WindowsRoot()
     {
         var active = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
-        Component root = Object.FindObjectsOfType<UIControllerLevel>().FirstOrDefault(c => c.gameObject.scene == active);
-        if (root == null) root = Object.FindObjectsOfType<UIControllerMap>().FirstOrDefault(c => c.gameObject.scene == active);
+        var controllers = Object.FindObjectsOfType<UIControllerLevel>().Cast<Component>().Concat(Object.FindObjectsOfType<UIControllerMap>()).ToList();
+        Component root = controllers.FirstOrDefault(c => c.gameObject.scene == active) ?? controllers.FirstOrDefault();
         if (root == null) root = Object.FindObjectsOfType<Canvas>().FirstOrDefault(c => c.gameObject.scene == active && c.transform.parent == null);
         return root != null ? root.transform : null;
     }

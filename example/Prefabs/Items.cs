@@ -67,6 +67,21 @@ namespace Example
             {
                 var go = Make.Obj("EmptyCell", null, typeof(CellEmpty.EmptyCell));
                 Make.Obj("sparks", go.transform, typeof(ParticleSystem));
+                // A corner tile per quarter: the border's inner corner, its two edges and its outer corner.
+                foreach (var (left, top) in new[] { (true, true), (false, true), (true, false), (false, false) })
+                {
+                    var angle = Make.Add<CellEmpty.Angle>("Angle" + (top ? "Top" : "Bottom") + (left ? "Left" : "Right"), go.transform);
+                    angle.left = left;
+                    angle.top = top;
+                    angle.sprites = new[]
+                    {
+                        ("inner", NeigborState.FILLED, NeigborState.FILLED, NeigborState.ANY),
+                        ("edgeHor", NeigborState.EMPTY, NeigborState.FILLED, NeigborState.ANY),
+                        ("edgeVer", NeigborState.FILLED, NeigborState.EMPTY, NeigborState.ANY),
+                        ("outer", NeigborState.EMPTY, NeigborState.EMPTY, NeigborState.FILLED),
+                    }.Select(a => new CellEmpty.AngleSprite { sprite = Renderer(a.Item1, angle.transform, "border/" + a.Item1).gameObject,
+                        verNeighbor = a.Item2, horNeighbor = a.Item3, diagNeighbor = a.Item4 }).ToArray();
+                }
                 return go;
             });
             Make.Prefab("level/coin", () => Renderer("coin", null, "level/coin").gameObject);
@@ -79,6 +94,7 @@ namespace Example
                 }.Select(t => Piece<CollectableItem>(t, collecting).gameObject)
                 .Append(Piece<DropdownItem>(ItemType.DROPDOWN, collecting).gameObject)
                 .Append(Booster<FlapperItem>(ItemType.CROSS, appear, collecting))
+                .Append(Booster<ThreeBallItem>(ItemType.THREE_BALL, appear, collecting))
                 .Append(Booster<BombItem>(ItemType.BOMB, appear, collecting, b => new[] { F("explosion", Make.Obj("explosion", b.transform)) }))
                 .Append(Booster<BirdBoostItem>(ItemType.FLYER, appear, collecting, b => new[] { F("colours", new[] { Color.red, Color.green, Color.blue }), F("bublePrefab", Bubble()) }))
                 .Append(Booster<MissleItem>(ItemType.FLAPPER, appear, collecting, m =>
@@ -90,12 +106,13 @@ namespace Example
                         F("startParticle", OneShot("startParticle", m.transform)),
                     };
                 }))
+                .Concat(Obstacles.Pieces(collecting))
                 .ToArray());
             var config = ScriptableObject.CreateInstance<ItemFactoryConfig>();
             config.name = "itemFactoryConfig";
             config.prefabs = pieces;
             config.simpleAdditiveMaterial = new Material();
-            config.hiddenObjects = new HiddenObject[0];
+            config.hiddenObjects = Obstacles.HiddenObjects();
             Resources.Register("itemFactoryConfig", config);
 
             RegisterWindows();
@@ -209,6 +226,7 @@ namespace Example
             Make.Prefab("windows/WOWSystem", () =>
             {
                 var go = Make.Obj("WOWSystem", null, typeof(RectTransform), typeof(Outline));
+                go.tag = "window";
                 go.AddComponent<Text>();
                 Make.Animator(go, new AnimatorController().State("praise", 1.5f));
                 return Make.Set(go.AddComponent<WOWSystem>(), ("colorSuper", Color.yellow), ("colorAmazing", Color.green),

@@ -22,7 +22,7 @@ namespace Example
             var targetItem = TargetItem();
             Window<MenuPlay>((w, t) =>
             {
-                Make.Obj("Boosts", t, typeof(RectTransform)); // where the start boosters' toggles go (the boosts' part)
+                BoostTools.MenuPlayPart(t); // the start boosters' toggles and their info window (the boosts' part)
                 Make.Button("Play", t, w, "Play");
                 Make.Button("Close", t, w, "Close");
                 var goals = Make.Obj("Goals", t, typeof(RectTransform)).transform;

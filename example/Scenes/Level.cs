@@ -36,7 +36,7 @@ namespace Example
             Make.Set(factories.AddComponent<CellFactory>(), ("prefabCell", Resources.Load<GameObject>("level/cell")),
                 ("prefabEmptyCell", Resources.Load<GameObject>("level/emptyCell")));
             factories.AddComponent<ItemFactory>().spawn = new LevelDescriptor.SpawnDescriptor[0];
-            factories.AddComponent<ItemCoverFactory>().prefabs = new ItemCover[0];
+            factories.AddComponent<ItemCoverFactory>().prefabs = Obstacles.Covers();
             Make.Obj("LevelManager", null, typeof(LevelManager), typeof(FrameHighLight));
             var cat = Make.Obj("Character");
             Make.Set(cat.AddComponent<CharacterInLevel>(), ("pillow", Make.Obj("pillow", cat.transform)));

@@ -1,6 +1,6 @@
 // The room's own UI on its window canvas: UIControllerMap (the windows open under it) with a map button that replays
 // level 1, TopPanel (crystals, lives, the life countdown), the Play and Settings buttons, the side panel with its
-// navigation, the mail badge and the bottom panel.
+// navigation and the bottom panel (the mailbox and its badge are the mailbox part).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -45,9 +45,6 @@ namespace Example
             sidePanel.navigationButtons = new[] { navButton };
             sidePanel.closeButtons = new[] { close };
             sidePanel.panelRoot = Make.Obj("Panels", side.transform, typeof(RectTransform)).GetComponent<RectTransform>();
-
-            var badge = Make.Image("MailBadge", side.transform);
-            Make.Text("Count", badge.transform).gameObject.AddComponent<MessageCount>();
 
             var bottom = Make.Obj("BottomPanel", canvas, typeof(RectTransform));
             Make.Animator(bottom, new AnimatorController().State("hidden", 0.2f, "!show").State("shown", 0.2f, "show"));

@@ -20,6 +20,8 @@ namespace UnityEngine
             public float length = 0.5f;
             public string[] conditions = new string[0];
             public string[] shows = new string[0];
+            public string moves;
+            public Vector3 from, to;
         }
         public readonly List<StateDef> states = new List<StateDef>();
 
@@ -33,6 +35,14 @@ namespace UnityEngine
         {
             states[states.Count - 1].then = next;
             states[states.Count - 1].onEnd = message;
+            return this;
+        }
+        /// <summary>The state last added carries a child ("" = the animator's own object) from one local position to
+        /// another while it plays (a clip animating its position).</summary>
+        public AnimatorController Moves(string child, Vector3 from, Vector3 to)
+        {
+            var s = states[states.Count - 1];
+            s.moves = child; s.from = from; s.to = to;
             return this;
         }
         /// <summary>The state last added keeps these children of the animator's object active while it plays (as a clip
@@ -169,6 +179,8 @@ namespace UnityEngine
                 return;
             }
             stateTime += dt * speed;
+            if (current.moves != null && (current.moves == "" ? transform : transform.Find(current.moves)) is Transform moved)
+                moved.localPosition = Vector3.Lerp(current.from, current.to, stateTime / current.length);
             if (stateTime >= current.length)
             {
                 var ended = current;

@@ -144,6 +144,8 @@ namespace UnityEngine.SceneManagement
             if (!s.loaded) return;
             s.loaded = false;
             loaded.Remove(s);
+            // As in Unity, every object of the scene is disabled before any is destroyed.
+            foreach (var root in s.roots.ToList()) Host.DeactivateTree(root);
             foreach (var root in s.roots.ToList()) Object.DestroyImmediate(root);
             if (active == s) SetActive(loaded.FirstOrDefault());
             sceneUnloaded?.Invoke(new Scene(s));
