@@ -6,15 +6,13 @@ using Boosts;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Tests.Boards;
 using Pointer = UnityEngine.EventSystems.Pointer;
 
 namespace Tests
 {
     public class BoostTests
     {
-        static GridState Grid => UnityEngine.Object.FindObjectOfType<GridState>();
-        static GridLoop Loop => UnityEngine.Object.FindObjectOfType<GridLoop>();
-        static Collector Goals => UnityEngine.Object.FindObjectOfType<Collector>();
         static int Collected => Goals.children.Where(c => c.isActiveAndEnabled).Sum(c => (int)c.collected);
         static bool IsGoal(AbstractItem i) => i != null && Goals.children.Any(c => c.isActiveAndEnabled && c.item == i.type);
 
@@ -30,8 +28,6 @@ namespace Tests
             Harness.RunUntil(() => SceneManager.GetActiveScene().name == "room" && SceneManager.sceneCount == 1);
         }
 
-        static void Tap(string path) => Harness.RunUntil(() => GameObject.Find(path) is GameObject go && Pointer.Tap(go));
-
         /// <summary>Play from the room, with the start boosters named chosen in MenuPlay, until the board waits.</summary>
         static void Play(params string[] boosters)
         {
@@ -42,9 +38,6 @@ namespace Tests
             Harness.RunUntil(() => SceneManager.GetActiveScene().name == "level" && UnityEngine.Object.FindObjectOfType<BaseUIInit>().completed);
             Settle();
         }
-
-        static void Settle() => Harness.RunUntil(() => Loop.state == GridLoop.LoopState.WAIT_CMD && Loop.cmd == null && Grid.idle
-            && !Grid.collecting && !Loop.GetComponent<ItemFall>().processAvailable);
 
         /// <summary>A touch on the board over the cell.</summary>
         static void Aim(Cell cell)

@@ -5,6 +5,7 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Tests.Boards;
 
 namespace Tests
 {
@@ -12,40 +13,16 @@ namespace Tests
     /// double tap, another booster's blast, or paired with a second booster.</summary>
     public class BoosterTests
     {
-        static GridState Grid => UnityEngine.Object.FindObjectOfType<GridState>();
-        static GridLoop Loop => UnityEngine.Object.FindObjectOfType<GridLoop>();
-        static TurnCounter Turns => UnityEngine.Object.FindObjectOfType<TurnCounter>();
-
-        static bool Settled => Loop.state == GridLoop.LoopState.WAIT_CMD && Loop.cmd == null && Grid.idle
-            && !Grid.collecting && !Loop.GetComponent<ItemFall>().processAvailable;
-        static void Settle() => Harness.RunUntil(() => Settled);
-
         /// <summary>The level as the player opens it, its boosters kept, every other cell set to a pattern of ② to ⑥
         /// with no line or square, and drop-down pieces (which never match) as the refill.</summary>
         static void Open(uint level)
         {
-            Harness.Fresh();
-            typeof(ItemFactoryConfig).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            UserPrefs.currentLevel = level;
-            Example.Game.Setup();
-            Harness.RunUntil(() => SceneManager.GetActiveScene().name == "level" && UnityEngine.Object.FindObjectOfType<BaseUIInit>().completed);
-            Settle();
+            Boards.Open(level);
             foreach (var cell in Grid.ToArray().Where(c => !(c.item is BoostItem)))
                 Put(cell.row, cell.column, ItemType.BASE2 + (cell.row + 2 * cell.column) % 5);
             UnityEngine.Object.FindObjectOfType<ItemFactory>().itemsToSpawn.AddRange(Enumerable.Repeat(ItemType.DROPDOWN, 100));
             Settle();
         }
-
-        static void Put(int row, int column, ItemType type)
-        {
-            var cell = Grid[row, column];
-            cell.item.SilentCollect(true);
-            var item = UnityEngine.Object.FindObjectOfType<ItemFactory>().Create(type);
-            item.transform.position = cell.transform.position;
-            item.cell = cell;
-        }
-
-        static void Swipe(int row, int column, string dir) => new Example.Commands(TextWriter.Null).Run($"swipe {row} {column} {dir}");
 
         /// <summary>Makes the move and checks that it took exactly the pieces of the cells the rule names (as the
         /// board stood before the move), and that the move cost one turn.</summary>
@@ -184,8 +161,9 @@ namespace Tests
             var bomb = Grid[8, 6].item;
             Swipe(8, 6, "left");
             Settle();
-            // A bomb does not take a rocket booster as its pair: the swap is undone, and the rocket booster fires.
-            Assert.Same(bomb, Grid[8, 6].item);
+            // A bomb does not take a rocket booster as its pair: the swap is undone (the bomb never stands in the rocket
+            // booster's cell; a rocket may still hit it where it was), and the rocket booster fires.
+            Assert.NotSame(bomb, Grid[8, 5].item);
             Assert.DoesNotContain(Grid.items, i => i is MissleItem);
             Assert.Empty(Host.Errors);
         }

@@ -4,58 +4,18 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Tests.Boards;
 
 namespace Tests
 {
     public class LevelTests
     {
-        static GridState Grid => Object.FindObjectOfType<GridState>();
-        static GridLoop Loop => Object.FindObjectOfType<GridLoop>();
-        static TurnCounter Turns => Object.FindObjectOfType<TurnCounter>();
-        static Collector Goals => Object.FindObjectOfType<Collector>();
-
-        /// <summary>A player whose current level is the one given, waiting for a move once the level has opened.</summary>
-        static void Open(uint level)
-        {
-            Harness.Fresh();
-            // The item config of an earlier test names the prefabs of an engine since reset.
-            typeof(ItemFactoryConfig).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            UserPrefs.currentLevel = level;
-            Example.Game.Setup();
-            Harness.RunUntil(() => SceneManager.GetActiveScene().name == "level" && Object.FindObjectOfType<BaseUIInit>().completed);
-            Settle();
-        }
-
-        /// <summary>Runs until the board is at rest and the loop waits for a move.</summary>
-        static bool Settled => Loop.state == GridLoop.LoopState.WAIT_CMD && Loop.cmd == null && Grid.idle
-            && !Grid.collecting && !Loop.GetComponent<ItemFall>().processAvailable;
-        static void Settle() => Harness.RunUntil(() => Settled);
-
-        static void Swipe(Cell from, Cell to)
-        {
-            var dir = to.row > from.row ? "down" : to.row < from.row ? "up" : to.column > from.column ? "right" : "left";
-            new Example.Commands(TextWriter.Null).Run($"swipe {from.row} {from.column} {dir}");
-        }
-
-        /// <summary>Taps a button as soon as its window takes input.</summary>
-        static void Tap(string path) => Harness.RunUntil(() => GameObject.Find(path) is GameObject go && UnityEngine.EventSystems.Pointer.Tap(go));
-
         /// <summary>A swap the board offers: one that lines up the goal's colour (①) or, if not goal, one that does not.</summary>
         static void Move(bool goal)
         {
             var move = Loop.GetComponent<CombinationAnalyzer>().Where(m => m.src != m.dst)
                 .OrderBy(m => m.line.Any(i => i.type == ItemType.BASE1) == goal ? 0 : 1).First();
             Swipe(move.src, move.dst);
-        }
-
-        /// <summary>Puts a new piece of the type into the cell, in place of the one there.</summary>
-        static void Put(int row, int column, ItemType type)
-        {
-            var cell = Grid[row, column];
-            cell.item.SilentCollect(true);
-            var item = Object.FindObjectOfType<ItemFactory>().Create(type);
-            item.transform.position = cell.transform.position;
-            item.cell = cell;
         }
 
         /// <summary>Fills the board with the colours ② to ⑥ so that no line or square exists.</summary>

@@ -5,44 +5,12 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Tests.Boards;
 
 namespace Tests
 {
     public class ObstacleTests
     {
-        static GridState Grid => Object.FindObjectOfType<GridState>();
-        static GridLoop Loop => Object.FindObjectOfType<GridLoop>();
-        static Collector Goals => Object.FindObjectOfType<Collector>();
-
-        static void Open(uint level)
-        {
-            Harness.Fresh();
-            typeof(ItemFactoryConfig).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            UserPrefs.currentLevel = level;
-            Example.Game.Setup();
-            Harness.RunUntil(() => SceneManager.GetActiveScene().name == "level" && Object.FindObjectOfType<BaseUIInit>().completed);
-            Settle();
-        }
-
-        static bool Settled => Loop.state == GridLoop.LoopState.WAIT_CMD && Loop.cmd == null && Grid.idle
-            && !Grid.collecting && !Loop.GetComponent<ItemFall>().processAvailable;
-        static void Settle() => Harness.RunUntil(() => Settled);
-
-        static void Swipe(Cell from, Cell to)
-        {
-            var dir = to.row > from.row ? "down" : to.row < from.row ? "up" : to.column > from.column ? "right" : "left";
-            new Example.Commands(TextWriter.Null).Run($"swipe {from.row} {from.column} {dir}");
-        }
-
-        static void Put(int row, int column, ItemType type)
-        {
-            var cell = Grid[row, column];
-            cell.item.SilentCollect(true);
-            var item = Object.FindObjectOfType<ItemFactory>().Create(type);
-            item.transform.position = cell.transform.position;
-            item.cell = cell;
-        }
-
         /// <summary>Recolours the plain pieces (not the iced ones) so that no line or square is on the board, and
         /// has drop-down pieces, which never match, refill it.</summary>
         static void Calm()

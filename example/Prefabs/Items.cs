@@ -5,25 +5,12 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using static Example.Make;
 
 namespace Example
 {
     public static class Items
     {
-        static Sprite Art(string name)
-        {
-            var s = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
-            s.name = name;
-            return s;
-        }
-
-        static SpriteRenderer Renderer(string name, Transform parent, string art = null)
-        {
-            var r = Make.Obj(name, parent).AddComponent<SpriteRenderer>();
-            if (art != null) r.sprite = Art(art);
-            return r;
-        }
-
         static Animation Clip(GameObject go, float length)
         {
             var a = go.AddComponent<Animation>();
@@ -171,20 +158,6 @@ namespace Example
         });
 
         static (string, object) F(string field, object value) => (field, value);
-
-        /// <summary>A window prefab: inactive, with the show/hide animator, its fields and buttons.</summary>
-        static void Window<T>(System.Func<T, Transform, (string, object)[]> build) where T : Component
-        {
-            Make.Prefab("windows/" + typeof(T).Name, () =>
-            {
-                var go = Make.Obj(typeof(T).Name, null, typeof(RectTransform));
-                go.SetActive(false);
-                Make.Animator(go, Make.WindowAnimator());
-                var w = go.AddComponent<T>();
-                Make.Set(w, build(w, go.transform));
-                return go;
-            });
-        }
 
         static void RegisterWindows()
         {

@@ -6,6 +6,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using static Example.Make;
 
 namespace Example
 {
@@ -13,20 +14,6 @@ namespace Example
     {
         static GameObject collecting;
         static List<GameObject> built;
-
-        static Sprite Art(string name)
-        {
-            var s = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
-            s.name = name;
-            return s;
-        }
-
-        static SpriteRenderer Renderer(string name, Transform parent, string art = null)
-        {
-            var r = Make.Obj(name, parent).AddComponent<SpriteRenderer>();
-            if (art != null) r.sprite = Art(art);
-            return r;
-        }
 
         /// <summary>A piece: sprite, "Shadow" child, type, the collecting effect, and the fields its kind names.</summary>
         static T Piece<T>(ItemType type, params (string, object)[] fields) where T : AbstractItem

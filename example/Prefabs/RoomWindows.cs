@@ -3,6 +3,7 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
+using static Example.Make;
 
 namespace Example
 {
@@ -80,7 +81,7 @@ namespace Example
             go.AddComponent<SkinConf>().skins = skins.Select(s => new SkinConf.Skin
             {
                 name = s,
-                spriteReplacement = new[] { new SkinConf.SkinSpriteReplacement { renderer = picture, sprite = Art(name + "-" + s) } },
+                spriteReplacement = new[] { new SkinConf.SkinSpriteReplacement { renderer = picture, sprite = Art(name + "-" + s, 64) } },
             }).ToArray();
             return go;
         }
@@ -133,16 +134,10 @@ namespace Example
             var count = Make.Obj("Count", icon.transform, typeof(RectTransform));
             Make.Set(icon, ("slotBg", Make.Image("Bg", icon.transform).gameObject), ("shadow", Make.Image("Shadow", icon.transform)),
                 ("icon", Make.Image("Icon", icon.transform)), ("durationGroup", duration), ("durationLabel", Make.Text("Label", duration.transform)),
-                ("countGroup", count), ("countLabel", Make.Text("Label", count.transform)), ("heartIcon", Art("heart")),
-                ("heartShadow", Art("heartShadow")), ("coinIcon", Art("coin")), ("coinShadow", Art("coinShadow")));
+                ("countGroup", count), ("countLabel", Make.Text("Label", count.transform)), ("heartIcon", Art("heart", 64)),
+                ("heartShadow", Art("heartShadow", 64)), ("coinIcon", Art("coin", 64)), ("coinShadow", Art("coinShadow", 64)));
             return icon;
         }
 
-        static Sprite Art(string name)
-        {
-            var sprite = Sprite.Create(new Texture2D(64, 64), new Rect(0, 0, 64, 64), new Vector2(0.5f, 0.5f));
-            sprite.name = name;
-            return sprite;
-        }
     }
 }

@@ -6,6 +6,7 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
+using static Example.Make;
 
 namespace Example
 {
@@ -62,15 +63,9 @@ namespace Example
                 };
             }
             return Make.Set(card, ("title", Make.Text("Title", card.transform)), ("mainImage", Make.Image("Picture", card.transform)),
-                ("additional", slots), ("sprites", new[] { Art("offer0"), Art("offer1"), Art("offer2") }),
-                ("infifnityLifesIcon", Art("infiniteLives")), ("infinityLifesShadow", Art("infiniteLivesShadow")));
+                ("additional", slots), ("sprites", new[] { Art("offer0", 128), Art("offer1", 128), Art("offer2", 128) }),
+                ("infifnityLifesIcon", Art("infiniteLives", 128)), ("infinityLifesShadow", Art("infiniteLivesShadow", 128)));
         }
 
-        static Sprite Art(string name)
-        {
-            var sprite = Sprite.Create(new Texture2D(128, 128), new Rect(0, 0, 128, 128), new Vector2(0.5f, 0.5f));
-            sprite.name = name;
-            return sprite;
-        }
     }
 }

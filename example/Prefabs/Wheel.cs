@@ -4,6 +4,7 @@
 using Boosts;
 using UnityEngine;
 using UnityEngine.UI;
+using static Example.Make;
 
 namespace Example
 {
@@ -12,13 +13,6 @@ namespace Example
         const float Radius = 2f;
         static readonly BoostType[] SectorBoosts =
             { BoostType.PLUS5, BoostType.BOMB, BoostType.BALL3, BoostType.BOMB_FLAPPER, BoostType.COLOR, BoostType.KITE2, BoostType.BIRD, BoostType.BALL };
-
-        static Sprite Art(string name)
-        {
-            var s = Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), new Vector2(0.5f, 0.5f));
-            s.name = name;
-            return s;
-        }
 
         public static void RegisterAssets()
         {

@@ -3,6 +3,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
+using static Example.Make;
 
 namespace Example
 {
@@ -77,19 +78,6 @@ namespace Example
         }
 
         static (string, object) F(string field, object value) => (field, value);
-
-        static void Window<T>(Func<T, Transform, (string, object)[]> build) where T : Component
-        {
-            Make.Prefab("windows/" + typeof(T).Name, () =>
-            {
-                var go = Make.Obj(typeof(T).Name, null, typeof(RectTransform));
-                go.SetActive(false);
-                Make.Animator(go, Make.WindowAnimator());
-                var w = go.AddComponent<T>();
-                Make.Set(w, build(w, go.transform));
-                return go;
-            });
-        }
 
         /// <summary>A goal of a level as the goal lists show it (ItemInfo).</summary>
         public static GameObject TargetItem() => Host.BuildAsset(() =>
