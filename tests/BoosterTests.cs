@@ -80,6 +80,23 @@ namespace Tests
         }
 
         [Fact]
+        public void AMoveGatheringSevenOrMoreGoalPiecesIsPraised()
+        {
+            Open(5);
+            Put(7, 3, ItemType.BASE2);
+            Settle();
+            Swipe(8, 3, "up");
+            Settle();
+            // The bird takes every ② (a goal colour): 7-8 pieces "Super!", 9-11 "Amazing!", 12-16 "Fantastic!", more "Awesome!".
+            var gathered = Goals.children.Sum(g => g.collected);
+            Assert.True(gathered >= 7);
+            var praise = gathered >= 17 ? "Awesome" : gathered >= 12 ? "Fantastic" : gathered >= 9 ? "Amazing" : "Super";
+            var text = UnityEngine.Object.FindObjectOfType<WOWSystem>().GetComponent<UnityEngine.UI.Text>();
+            Harness.RunUntil(() => text.text != "", 1);
+            Assert.Equal(LocalizationEditor.LEManager.Get("WOWSystem/" + praise), text.text);
+        }
+
+        [Fact]
         public void BirdWithLineBoosterFiresALineBoosterAtAFifthOfThePieces()
         {
             Open(5);

@@ -74,6 +74,19 @@ namespace Tests
         }
 
         [Fact]
+        public void BorderTilesTurnTheirCornersToTheBoard()
+        {
+            Open(1);
+            // Level 1 is 7 columns by 6 rows: column 7 runs beside the board, row 6 under it.
+            string Shown(int row, int column, string angle) => string.Join(",", Object.FindObjectsOfType<CellEmpty.EmptyCell>()
+                .Single(e => e.row == row && e.column == column).transform.Find(angle).Cast<Transform>()
+                .Where(t => t.gameObject.activeSelf).Select(t => t.name));
+            Assert.Equal("edgeHor", Shown(2, 7, "AngleTopLeft"));
+            Assert.Equal("outer", Shown(6, 7, "AngleTopLeft"));
+            Assert.Equal("", Shown(2, 7, "AngleTopRight"));
+        }
+
+        [Fact]
         public void SwapWithoutMatchIsUndoneAndCostsNoTurn()
         {
             Open(1);

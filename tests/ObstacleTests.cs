@@ -109,7 +109,10 @@ namespace Tests
             Open(8);
             var chain = first.ThisWithNext().ToArray();
             for (int k = 0; k < hits; k++)
+            {
                 ((IHitableItem)Grid.items.First(i => chain.Contains(i.type) && !i.collected)).Hit();
+                if (k < hits - 1) Settle();
+            }
             if (goal == ItemType.ANY)
                 Harness.RunUntil(() => Grid.items.Any(i => i is AutoCollectItem && chain.Contains(i.type)));
             Settle();
