@@ -12,17 +12,19 @@ namespace Tests
     public static class Harness
     {
         static GameServer.Server server;
-        static string dataPath;
 
-        /// <summary>A clean engine, empty prefs and the server stand-in.</summary>
+        /// <summary>A clean engine, a new save folder with empty prefs, and the server stand-in.</summary>
         public static void Fresh()
         {
             Host.Reset();
             Debug.Verbose = false;
-            // The saves' log stays open in one folder for the whole process, as on a device: a fresh folder
-            // for the run, and the prefs emptied for each test.
-            if (dataPath == null) Application.persistentDataPath = dataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
-            CustomPrefs.RmAll();
+            // A fresh save folder for each test: the saves' log, which the game opens once per launch, is closed and
+            // opened again there, as a new install would.
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+            var log = typeof(CustomPrefs).GetField("log", BindingFlags.NonPublic | BindingFlags.Static);
+            ((TextWriter)log.GetValue(null)).Dispose();
+            log.SetValue(null, new StreamWriter(Application.persistentDataPath + "/customPrefsLog.txt", true));
+            typeof(CustomPrefs).GetField("cache", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new System.Collections.Generic.Dictionary<string, object>());
             typeof(SceneSwitch).GetField("loading", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
             // The catalogues (cats, outfits, furniture, main gifts) keep the prefabs of the engine they were loaded in.
             foreach (var (type, field) in new[] { (typeof(CatConf), "configs"), (typeof(DressConf), "dressName2Config"),

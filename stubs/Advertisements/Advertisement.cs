@@ -7,10 +7,10 @@ namespace UnityEngine.Advertisements
     {
         public static bool isInitialized { get; private set; }
 
-        public static void Initialize(string gameId, bool testMode = false)
+        public static void Initialize(string gameId)
         {
             isInitialized = true;
-            Console.WriteLine("ads: service started for " + gameId + (testMode ? " (test mode)" : "") + "; no ad will be shown");
+            Console.WriteLine("ads: service started for " + gameId + "; no ad will be shown");
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Facebook.Unity
     public delegate void InitDelegate();
     public delegate void HideUnityDelegate(bool isUnityShown);
     public delegate void FacebookDelegate<T>(T result) where T : IResult;
-    public enum HttpMethod { GET, POST, DELETE }
+    public enum HttpMethod { GET, DELETE }
 
     public class AccessToken
     {
@@ -44,7 +44,7 @@ namespace Facebook.Unity
             onInitComplete?.Invoke();
         }
         public static void ActivateApp() { }
-        public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null) { }
+        public static void LogPurchase(float logPurchase, string currency) { }
 
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
@@ -84,7 +84,6 @@ namespace Facebook.Unity
                 return Requests.RemoveAll(r => r.id == path && r.to == me) > 0
                     ? Result.Ok(new Dictionary<string, object> { { "success", true } })
                     : Result.Fail("Unsupported delete request: " + path);
-            if (method != HttpMethod.GET) return Result.Fail("Unsupported post request: " + path);
             IEnumerable<object> items;
             switch (path)
             {

@@ -60,8 +60,8 @@ namespace GameServer
         public class Patch { public int lvl, evt; public string version, patch; }
         public class Message { public long id, from, to; public int type, content; }
 
-        public const int REQUEST = 0, GIFT = 1;
-        public const int LIFE = 0, ROAD_BLOCK = 1, INVITE_COINS = 2, INVITE_PARROT = 3;
+        public const int GIFT = 1;
+        public const int LIFE = 0, INVITE_COINS = 2;
 
         public string Country = "US", City = "";
 
@@ -74,9 +74,8 @@ namespace GameServer
         readonly object gate = new object();
         readonly Dictionary<long, Account> accounts = new Dictionary<long, Account>();
         readonly List<Patch> patches = new List<Patch>();
-        readonly Dictionary<string, string> pricing = new Dictionary<string, string>();
+        string pricing;
         readonly List<Message> messages = new List<Message>();
-        readonly Dictionary<string, (string name, string avatar)> socialUsers = new Dictionary<string, (string, string)>();
         readonly HashSet<string> everLinked = new HashSet<string>(), invitesRewarded = new HashSet<string>();
         readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
         long nextAccount = 1, nextMessage = 1;
@@ -185,10 +184,10 @@ namespace GameServer
             lock (gate) patches.Clear();
         }
 
-        /// <summary>Pricing JSON in the client's PricingTransfer shape, for one country or (null) for all.</summary>
-        public void SetPricing(string json, string country = null)
+        /// <summary>Pricing JSON in the client's PricingTransfer shape, for every country.</summary>
+        public void SetPricing(string json)
         {
-            lock (gate) pricing[country ?? ""] = json;
+            lock (gate) pricing = json;
         }
 
         public long AddMessage(long from, long to, int type, int content)
@@ -204,12 +203,6 @@ namespace GameServer
         public List<Message> MessagesTo(long to)
         {
             lock (gate) return messages.Where(m => m.to == to).ToList();
-        }
-
-        /// <summary>Name and avatar the social network gives for a user id (the connect token is "fb-" + id).</summary>
-        public void SetSocialUser(string socialId, string name, string avatar)
-        {
-            lock (gate) socialUsers[socialId] = (name ?? "", avatar ?? "");
         }
 
         /// <summary>A file served on GET of its path, e.g. an avatar image.</summary>
@@ -338,8 +331,7 @@ namespace GameServer
                         .GroupBy(x => (x.lvl, x.evt)).Select(g => g.OrderBy(x => x.version, StringComparer.Ordinal).Last()).ToList()));
                 case "pricing":
                 {
-                    var country = p.Length > 2 ? p[2] : "";
-                    if (pricing.TryGetValue(country, out var json) || pricing.TryGetValue("", out json)) return (200, json);
+                    if (pricing != null) return (200, pricing);
                     return (200, Json(new
                     {
                         regularOffers = new object[0], storeItems = new object[0], coolTime = 0f,
@@ -361,10 +353,8 @@ namespace GameServer
                     var sid = text.Substring(3);
                     var owner = accounts.Values.FirstOrDefault(a => a.socialId == sid);
                     if (owner != null && owner != me) return (200, Json(owner));
-                    socialUsers.TryGetValue(sid, out var u);
                     me.socialId = sid;
-                    me.socialName = u.name ?? "";
-                    me.socialAvatar = u.avatar ?? "";
+                    me.socialName = me.socialAvatar = "";
                     me.socialUpdated = me.updated = Now;
                     me.isFirstConnect = everLinked.Add(sid);
                     var answer = Json(me);

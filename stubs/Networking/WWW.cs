@@ -19,7 +19,6 @@ namespace UnityEngine
         readonly CancellationTokenSource cancel = new CancellationTokenSource();
         volatile bool done;
         byte[] body = new byte[0];
-        string failure;
         Dictionary<string, string> received = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         public WWW(string url) : this(url, null, null) { }
@@ -61,13 +60,9 @@ namespace UnityEngine
                     h["STATUS"] = "HTTP/" + response.Version + " " + (int)response.StatusCode + " " + response.ReasonPhrase;
                     body = await response.Content.ReadAsByteArrayAsync(cancel.Token);
                     received = h;
-                    if (!response.IsSuccessStatusCode) failure = (int)response.StatusCode + " " + response.ReasonPhrase;
                 }
             }
-            catch (Exception e)
-            {
-                failure = e is OperationCanceledException ? "Request aborted" : e.GetBaseException().Message;
-            }
+            catch (Exception) { } // a failed request is done with an empty body
             finally
             {
                 request.Dispose();
@@ -77,8 +72,6 @@ namespace UnityEngine
 
         public bool isDone => done;
         public override bool keepWaiting => !done;
-        public string error => done ? failure : null;
-        public byte[] bytes => body;
         public string text => Encoding.UTF8.GetString(body);
         public Dictionary<string, string> responseHeaders => received;
         public Texture2D texture

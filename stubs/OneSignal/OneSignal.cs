@@ -1,5 +1,5 @@
-// Stand-in for the OneSignal v2 push service: registers the app, keeps the device's tags in memory and prints what
-// is registered. No remote notification ever arrives.
+// Stand-in for the OneSignal v2 push service: registers the app and prints what is registered (tags too). No remote
+// notification ever arrives.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,17 +11,10 @@ public static class OneSignal
     public delegate void NotificationOpened(OSNotificationOpenedResult result);
     public enum OSInFocusDisplayOption { None }
 
-    static readonly Dictionary<string, string> tags = new Dictionary<string, string>();
-    public static IReadOnlyDictionary<string, string> Tags => tags;
-
     public static UnityBuilder StartInit(string appID, string googleProjectNumber = null) =>
         new UnityBuilder { appID = appID, googleProjectNumber = googleProjectNumber };
 
-    public static void SendTag(string tagName, string tagValue)
-    {
-        tags[tagName] = tagValue;
-        Console.WriteLine("push: tag " + tagName + " = " + tagValue);
-    }
+    public static void SendTag(string tagName, string tagValue) => Console.WriteLine("push: tag " + tagName + " = " + tagValue);
 
     public static void ClearOneSignalNotifications() => Console.WriteLine("push: notifications cleared");
 

@@ -122,7 +122,7 @@ namespace UnityEngine.Purchasing
                 }
                 product.transactionID = "standin." + Guid.NewGuid().ToString("N");
                 product.receipt = JsonConvert.SerializeObject(new { Store = "StandIn", TransactionID = product.transactionID, Payload = product.definition.id });
-                CrossPlatformValidator.Issue(product.receipt, product.definition.id, product.transactionID);
+                CrossPlatformValidator.Issue(product.receipt);
                 Console.WriteLine("store: purchase of " + product.definition.id + " paid, transaction " + product.transactionID);
                 listener.ProcessPurchase(new PurchaseEventArgs(product));
             }

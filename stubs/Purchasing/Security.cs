@@ -5,11 +5,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Purchasing.Security
 {
-    public interface IPurchaseReceipt
-    {
-        string productID { get; }
-        string transactionID { get; }
-    }
+    public interface IPurchaseReceipt { }
     public class IAPSecurityException : Exception
     {
         public IAPSecurityException(string message) : base(message) { }
@@ -17,20 +13,15 @@ namespace UnityEngine.Purchasing.Security
 
     public class CrossPlatformValidator
     {
-        class Receipt : IPurchaseReceipt
-        {
-            public string productID { get; set; }
-            public string transactionID { get; set; }
-        }
-        static readonly Dictionary<string, Receipt> issued = new Dictionary<string, Receipt>();
-        internal static void Issue(string receipt, string product, string transaction) =>
-            issued[receipt] = new Receipt { productID = product, transactionID = transaction };
+        class Receipt : IPurchaseReceipt { }
+        static readonly HashSet<string> issued = new HashSet<string>();
+        internal static void Issue(string receipt) => issued.Add(receipt);
 
         public CrossPlatformValidator(byte[] googlePublicKey, byte[] appleRootCert, string appBundleId) { }
 
         public IPurchaseReceipt[] Validate(string unityIAPReceipt)
         {
-            if (unityIAPReceipt != null && issued.TryGetValue(unityIAPReceipt, out var r)) return new IPurchaseReceipt[] { r };
+            if (unityIAPReceipt != null && issued.Contains(unityIAPReceipt)) return new IPurchaseReceipt[] { new Receipt() };
             throw new IAPSecurityException("The receipt was not issued by this store.");
         }
     }

@@ -16,7 +16,7 @@ namespace UnityEngine
     {
         public class StateDef
         {
-            public string name, then, onEnd;
+            public string name, then;
             public float length = 0.5f;
             public string[] conditions = new string[0];
             public string[] shows = new string[0];
@@ -30,11 +30,10 @@ namespace UnityEngine
             states.Add(new StateDef { name = name, length = length, conditions = conditions });
             return this;
         }
-        /// <summary>The state last added goes on to another once it has played, and may send a message when it ends.</summary>
-        public AnimatorController Then(string next, string message = null)
+        /// <summary>The state last added goes on to another once it has played.</summary>
+        public AnimatorController Then(string next)
         {
             states[states.Count - 1].then = next;
-            states[states.Count - 1].onEnd = message;
             return this;
         }
         /// <summary>The state last added carries a child ("" = the animator's own object) from one local position to
@@ -57,15 +56,7 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal string name;
-        internal float time, len;
         public bool IsName(string n) => name != null && (n == name || n == "Base Layer." + name);
-        public bool IsTag(string tag) => false;
-        public float normalizedTime => len > 0 ? time / len : 1f;
-        public float length => len;
-        public bool loop => false;
-        public int shortNameHash => Animator.StringToHash(name ?? "");
-        public int nameHash => fullPathHash;
-        public int fullPathHash => Animator.StringToHash("Base Layer." + name);
     }
 
     public class Animator : Behaviour
@@ -76,12 +67,10 @@ namespace UnityEngine
         readonly HashSet<string> triggers = new HashSet<string>();
         public RuntimeAnimatorController runtimeAnimatorController;
         public float speed = 1f;
-        public bool keepAnimatorControllerStateOnDisable;
         [NonSerialized] AnimatorController.StateDef current;
         [NonSerialized] float stateTime;
         [NonSerialized] bool registered;
 
-        public Animator() { }
         internal static void Reset() => all.Clear();
 
         public static int StringToHash(string name)
@@ -98,34 +87,16 @@ namespace UnityEngine
 
         AnimatorController Controller => runtimeAnimatorController as AnimatorController;
         void Register() { if (!registered) { registered = true; all.Add(this); } }
-        public bool isInitialized => true;
-        public bool hasBoundPlayables => Controller != null;
 
         public void SetBool(string name, bool value) { parameters[name] = value; Register(); }
         public void SetBool(int id, bool value) => SetBool(Name(id), value);
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
-        public bool GetBool(int id) => GetBool(Name(id));
         public void SetInteger(string name, int value) { parameters[name] = value; Register(); }
-        public void SetInteger(int id, int value) => SetInteger(Name(id), value);
-        public int GetInteger(string name) => parameters.TryGetValue(name, out var v) ? Convert.ToInt32(v) : 0;
-        public int GetInteger(int id) => GetInteger(Name(id));
         public void SetFloat(string name, float value) { parameters[name] = value; Register(); }
         public void SetFloat(int id, float value) => SetFloat(Name(id), value);
         public float GetFloat(string name) => parameters.TryGetValue(name, out var v) ? Convert.ToSingle(v) : 0f;
-        public float GetFloat(int id) => GetFloat(Name(id));
         public void SetTrigger(string name) { triggers.Add(name); Register(); }
         public void SetTrigger(int id) => SetTrigger(Name(id));
-        public void ResetTrigger(string name) => triggers.Remove(name);
-        public void ResetTrigger(int id) => ResetTrigger(Name(id));
-
-        public void Play(string stateName) => Play(stateName, 0, 0f);
-        public void Play(string stateName, int layer, float normalizedTime)
-        {
-            var s = Controller?.states.FirstOrDefault(x => x.name == stateName);
-            if (s != null) Enter(s, normalizedTime * s.length);
-            Register();
-        }
-        public void Play(int hash) => Play(Name(hash));
         /// <summary>Back to the first state, parameters cleared.</summary>
         public void Rebind()
         {
@@ -133,21 +104,18 @@ namespace UnityEngine
             current = null; stateTime = 0;
             Register();
         }
-        public void Update(float deltaTime) => Step(deltaTime);
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer)
         {
             Register();
-            if (current == null && Controller != null && Controller.states.Count > 0) Enter(Controller.states[0], 0);
-            return new AnimatorStateInfo { name = current?.name, time = stateTime, len = current?.length ?? 0 };
+            if (current == null && Controller != null && Controller.states.Count > 0) Enter(Controller.states[0]);
+            return new AnimatorStateInfo { name = current?.name };
         }
         public AnimatorStateInfo GetNextAnimatorStateInfo(int layer) => default(AnimatorStateInfo);
-        public bool IsInTransition(int layer) => false;
-        public bool HasState(int layer, int hash) => Controller?.states.Any(s => StringToHash(s.name) == hash) ?? false;
 
-        void Enter(AnimatorController.StateDef s, float time)
+        void Enter(AnimatorController.StateDef s)
         {
-            current = s; stateTime = time;
+            current = s; stateTime = 0;
             foreach (var child in Controller.states.SelectMany(x => x.shows).Distinct())
                 transform.Find(child)?.gameObject.SetActive(s.shows.Contains(child));
         }
@@ -170,12 +138,12 @@ namespace UnityEngine
         {
             var c = Controller;
             if (c == null || c.states.Count == 0) return;
-            if (current == null) Enter(c.states[0], 0);
+            if (current == null) Enter(c.states[0]);
             foreach (var s in c.states)
             {
                 if (s == current || s.conditions.Length == 0 || !s.conditions.All(Holds)) continue;
                 foreach (var cond in s.conditions) triggers.Remove(cond);
-                Enter(s, 0);
+                Enter(s);
                 return;
             }
             stateTime += dt * speed;
@@ -187,10 +155,9 @@ namespace UnityEngine
                 if (ended.then != null)
                 {
                     var next = c.states.FirstOrDefault(x => x.name == ended.then);
-                    if (next != null) Enter(next, 0);
+                    if (next != null) Enter(next);
                 }
                 else stateTime = Mathf.Min(stateTime, ended.length);
-                if (ended.onEnd != null && ended.then != null) gameObject.SendMessage(ended.onEnd, null, SendMessageOptions.DontRequireReceiver);
             }
         }
 

@@ -29,7 +29,7 @@ namespace UnityEngine
             startedAt = Now;
         }
         public void Stop() { playing = false; oneShotsUntil = 0; }
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
+        public void PlayOneShot(AudioClip clip)
         {
             if (clip != null && isActiveAndEnabled) oneShotsUntil = Mathf.Max(oneShotsUntil, Now + clip.length);
         }

@@ -25,7 +25,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public Vector2 position, delta, pressPosition;
+        public Vector2 position, pressPosition;
         public GameObject pointerEnter, pointerPress, pointerDrag;
         public bool dragging;
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
@@ -165,7 +165,6 @@ namespace UnityEngine.EventSystems
 
         public static void Move(PointerEventData d, Vector2 screen)
         {
-            d.delta = screen - d.position;
             d.position = screen;
             if (d.pointerEnter == null || d.pointerDrag == null) return;
             if (!d.dragging)

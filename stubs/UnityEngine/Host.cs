@@ -1,5 +1,5 @@
 // Stand-in for the Unity player loop: the host (example/ or a test) drives frames; each frame runs
-// Start, FixedUpdate, Update, invokes, coroutines, animators, LateUpdate, end-of-frame coroutines and the
+// Start, FixedUpdate, Update, coroutines, animators, LateUpdate, end-of-frame coroutines and the
 // pending destroys, in Unity's order. Time advances by a fixed step each frame.
 using System;
 using System.Collections;
@@ -21,8 +21,6 @@ namespace UnityEngine
         static readonly List<GameObject> gameObjects = new List<GameObject>();
         static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly List<(Object obj, float at)> pendingDestroys = new List<(Object, float)>();
-        static readonly List<Invocation> invokes = new List<Invocation>();
-        class Invocation { public MonoBehaviour target; public string method; public float at, repeat; }
 
         /// <summary>Builds prefabs and other assets: objects made inside stay out of every scene and have no life cycle.</summary>
         public static T BuildAsset<T>(Func<T> build)
@@ -36,7 +34,7 @@ namespace UnityEngine
         {
             foreach (var go in gameObjects.ToArray()) go.destroyed = true;
             foreach (var mb in behaviours) mb.destroyed = true;
-            gameObjects.Clear(); behaviours.Clear(); pendingDestroys.Clear(); invokes.Clear();
+            gameObjects.Clear(); behaviours.Clear(); pendingDestroys.Clear();
             Coroutines.Clear();
             Errors.Clear();
             Time.Reset();
@@ -58,17 +56,6 @@ namespace UnityEngine
             int frames = Mathf.Max(1, Mathf.CeilToInt(seconds / FrameStep - 0.001f));
             for (int i = 0; i < frames; i++) Frame();
         }
-        /// <summary>Runs frames until the condition holds or the time runs out; returns whether it held.</summary>
-        public static bool RunUntil(Func<bool> condition, float maxSeconds = 60f)
-        {
-            float end = Time.time + maxSeconds;
-            while (!condition())
-            {
-                if (Time.time >= end) return false;
-                Frame();
-            }
-            return true;
-        }
 
         public static void Frame()
         {
@@ -77,16 +64,9 @@ namespace UnityEngine
             SceneManagement.SceneManager.ProcessPending();
             foreach (var mb in behaviours.ToArray())
                 if (!mb.started && Object.Alive(mb) && mb.isActiveAndEnabled) CallStart(mb);
-            Physics2D.Step(Time.fixedDeltaTime);
+            Physics2D.Step(Time.deltaTime);
             Call("FixedUpdate");
             Call("Update");
-            foreach (var inv in invokes.ToArray())
-            {
-                if (inv.at > Time.time) continue;
-                if (!Object.Alive(inv.target)) { invokes.Remove(inv); continue; }
-                if (inv.repeat > 0) inv.at += inv.repeat; else invokes.Remove(inv);
-                Messages.Invoke(inv.target, inv.method, null);
-            }
             Coroutines.Resume(false);
             Animator.UpdateAll(Time.deltaTime);
             Call("LateUpdate");
@@ -247,12 +227,6 @@ namespace UnityEngine
             c.OnDestroyNow();
             c.gameObject.components.Remove(c);
         }
-
-        internal static void AddInvoke(MonoBehaviour mb, string method, float time, float repeat) =>
-            invokes.Add(new Invocation { target = mb, method = method, at = Time.time + time, repeat = repeat });
-        internal static void CancelInvoke(MonoBehaviour mb, string method) =>
-            invokes.RemoveAll(i => i.target == mb && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour mb, string method) => invokes.Any(i => i.target == mb && i.method == method);
     }
 
     /// <summary>Lets a built-in component follow its own enabled state (Animator, UI controls).</summary>
@@ -265,9 +239,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad => time;
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedDeltaTime { get { return deltaTime; } set { } }
         public static float timeScale = 1f;
         public static int frameCount { get; private set; }
 
@@ -289,7 +260,6 @@ namespace UnityEngine
 
     public class YieldInstruction { }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public sealed class WaitForSeconds : YieldInstruction
     {
         internal readonly float seconds;
@@ -323,9 +293,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation = true;
-        public int priority;
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; completed?.Invoke(this); }
     }
@@ -334,7 +301,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-        internal IEnumerator Root;
         internal string MethodName;
         internal object wait;
         internal float waitUntil;
@@ -356,7 +322,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { owner = owner, Root = routine, MethodName = methodName };
+            var c = new Coroutine { owner = owner, MethodName = methodName };
             c.stack.Push(routine);
             running.Add(c);
             Step(c);

@@ -7,8 +7,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode2D { Force = 0, Impulse = 1 }
-
     public class Rigidbody2D : Component
     {
         float torque, inertiaSet = -1;
@@ -35,11 +33,7 @@ namespace UnityEngine
             set { inertiaSet = value; }
         }
 
-        public void AddTorque(float torque, ForceMode2D mode = ForceMode2D.Force)
-        {
-            if (mode == ForceMode2D.Force) this.torque += torque;
-            else angularVelocity += Turn(torque);
-        }
+        public void AddTorque(float torque) => this.torque += torque;
         float Turn(float torque) { var i = inertia; return i > 0 ? torque / i * Mathf.Rad2Deg : 0; }
 
         internal void Integrate(float dt)
@@ -91,14 +85,7 @@ namespace UnityEngine
         }
     }
 
-    public class Collision2D
-    {
-        /// <summary>The other object's collider.</summary>
-        public Collider2D collider { get; }
-        public Collider2D otherCollider { get; }
-        public GameObject gameObject => collider.gameObject;
-        internal Collision2D(Collider2D collider, Collider2D otherCollider) { this.collider = collider; this.otherCollider = otherCollider; }
-    }
+    public class Collision2D { }
 
     public static class Physics2D
     {
@@ -144,7 +131,7 @@ namespace UnityEngine
         {
             if (!Object.Alive(self)) return;
             var method = (trigger ? "OnTrigger" : "OnCollision") + phase + "2D";
-            object arg = trigger ? (object)other : new Collision2D(other, self);
+            object arg = trigger ? (object)other : new Collision2D();
             var body = self.attachedRigidbody;
             var targets = body != null && body.gameObject != self.gameObject ? new[] { self.gameObject, body.gameObject } : new[] { self.gameObject };
             foreach (var go in targets)

@@ -14,12 +14,11 @@ namespace UnityEngine
         public int height => h;
     }
 
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGBA32 = 4 }
 
     public class Texture2D : Texture
     {
         Color[] pixels;
-        internal byte[] encoded;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) { Resize(width, height); }
@@ -28,11 +27,10 @@ namespace UnityEngine
         // Coordinates outside the texture repeat, as with the default wrap mode.
         int Index(int x, int y) => ((y % h + h) % h) * w + (x % w + w) % w;
         public void SetPixel(int x, int y, Color color) => pixels[Index(x, y)] = color;
-        public Color GetPixel(int x, int y) => pixels[Index(x, y)];
         /// <summary>Pixels live only on this side; there is no graphics memory to upload them to.</summary>
         public void Apply() { }
 
-        /// <summary>Keeps the encoded image and takes its size from a PNG or JPEG header; the pixels stay blank.</summary>
+        /// <summary>Takes the image's size from a PNG or JPEG header; the pixels stay blank.</summary>
         public bool LoadImage(byte[] data)
         {
             int iw = 0, ih = 0;
@@ -56,14 +54,13 @@ namespace UnityEngine
                 }
             }
             if (iw <= 0 || ih <= 0) return false;
-            encoded = data;
             Resize(iw, ih);
             return true;
         }
     }
 
-    public enum RenderTextureFormat { ARGB32 = 0, Default = 7 }
-    public enum RenderTextureReadWrite { Default, Linear, sRGB }
+    public enum RenderTextureFormat { ARGB32 }
+    public enum RenderTextureReadWrite { sRGB }
 
     public class RenderTexture : Texture
     {
@@ -115,28 +112,17 @@ namespace UnityEngine
             textures.RemoveAll(p => p.name == name);
             textures.Add((name, value));
         }
-        public Texture GetTexture(string name) => textures.FirstOrDefault(p => p.name == name).value;
     }
 
     public class Renderer : Component
     {
-        Material shared;
-        bool ownsMaterial;
         public bool enabled = true;
         public string sortingLayerName = "Default";
         public int sortingOrder;
 
-        public Material sharedMaterial { get { return shared; } set { shared = value; ownsMaterial = false; } }
-        /// <summary>This renderer's own material: the shared one is copied the first time it is asked for.</summary>
-        public Material material
-        {
-            get
-            {
-                if (shared != null && !ownsMaterial) { shared = Instantiate(shared); ownsMaterial = true; }
-                return shared;
-            }
-            set { shared = value; ownsMaterial = true; }
-        }
+        public Material sharedMaterial { get; set; }
+        /// <summary>This renderer's own material (set only: the game never reads it back).</summary>
+        public Material material { set { sharedMaterial = value; } }
     }
 
     public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
@@ -196,16 +182,15 @@ namespace UnityEngine
         bool Running => playing && (loop || Time.time - startedAt < duration);
         public bool isPlaying => Running && gameObject.activeInHierarchy;
 
-        public void Play(bool withChildren = true)
+        public void Play()
         {
-            foreach (var ps in Systems(withChildren))
+            foreach (var ps in GetComponentsInChildren<ParticleSystem>(true))
                 if (!ps.Running) { ps.playing = true; ps.startedAt = Time.time; }
         }
-        public void Stop(bool withChildren = true)
+        public void Stop()
         {
-            foreach (var ps in Systems(withChildren)) ps.playing = false;
+            foreach (var ps in GetComponentsInChildren<ParticleSystem>(true)) ps.playing = false;
         }
-        ParticleSystem[] Systems(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
     }
 
     public class Camera : Behaviour
@@ -238,8 +223,7 @@ namespace UnityEngine
 
         public static int width { get; private set; }
         public static int height { get; private set; }
-        /// <summary>Settable by the host.</summary>
-        public static float dpi { get; set; }
+        public static float dpi { get; private set; }
         public static void SetResolution(int width, int height, bool fullscreen)
         {
             Screen.width = width;

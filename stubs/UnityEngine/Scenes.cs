@@ -23,7 +23,6 @@ namespace UnityEngine.SceneManagement
         public string name => data?.name;
         public int buildIndex => data?.buildIndex ?? -1;
         public bool isLoaded => data != null && data.loaded;
-        public int rootCount => data?.roots.Count ?? 0;
         public int handle => data?.GetHashCode() ?? 0;
         public bool IsValid() => data != null;
         public GameObject[] GetRootGameObjects() => data?.roots.Where(g => g).ToArray() ?? new GameObject[0];
@@ -77,7 +76,6 @@ namespace UnityEngine.SceneManagement
             loaded.Concat(dontDestroy != null ? new[] { dontDestroy } : new SceneData[0]).SelectMany(s => s.roots.ToArray()).ToList();
 
         public static int sceneCount => loaded.Count;
-        public static int sceneCountInBuildSettings => buildOrder.Count;
         public static Scene GetActiveScene() => new Scene(active);
         public static bool SetActiveScene(Scene scene)
         {
@@ -87,12 +85,9 @@ namespace UnityEngine.SceneManagement
         }
         public static Scene GetSceneAt(int index) => new Scene(loaded[index]);
         public static Scene GetSceneByName(string name) => new Scene(loaded.FirstOrDefault(s => s.name == name));
-        public static Scene GetSceneByBuildIndex(int index) => new Scene(loaded.FirstOrDefault(s => s.buildIndex == index));
 
         public static void LoadScene(string name) => LoadScene(name, LoadSceneMode.Single);
         public static void LoadScene(string name, LoadSceneMode mode) => LoadSceneAsync(name, mode);
-        public static void LoadScene(int buildIndex) => LoadScene(buildOrder[buildIndex]);
-        public static AsyncOperation LoadSceneAsync(string name) => LoadSceneAsync(name, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string name, LoadSceneMode mode)
         {
             if (!builders.ContainsKey(name))
@@ -106,8 +101,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static AsyncOperation UnloadSceneAsync(int buildIndex) => Unload(loaded.FirstOrDefault(s => s.buildIndex == buildIndex));
-        public static AsyncOperation UnloadSceneAsync(string name) => Unload(loaded.FirstOrDefault(s => s.name == name));
-        public static AsyncOperation UnloadSceneAsync(Scene scene) => Unload(scene.data);
         static AsyncOperation Unload(SceneData s)
         {
             if (s == null || !s.loaded) return null;

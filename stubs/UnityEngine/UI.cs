@@ -10,9 +10,7 @@ namespace UnityEngine.UI
     public class VertexHelper
     {
         readonly System.Collections.Generic.List<Vector3> positions = new System.Collections.Generic.List<Vector3>();
-        readonly System.Collections.Generic.List<int> indices = new System.Collections.Generic.List<int>();
-        public int currentVertCount => positions.Count;
-        public void Clear() { positions.Clear(); indices.Clear(); }
+        public void Clear() => positions.Clear();
     }
 
     [RequireComponent(typeof(RectTransform))]
