@@ -84,13 +84,13 @@ public static class HealthPrefs
                     recovery = DateTime.Now;
 
             LocalNotifier.CancelNotification (NOTIFICATION_PLACEMENT_FULL);
-            // Uses the old count. For example, count 2 of 5 with 600 s gone: 1200 + 1800*2 = 4800
+            // Uses the new count. For example, count 2 of 5 with 600 s gone: 1200 + 1800*2 = 4800
             // s until full.
-            if (count < maxLives)
+            if (v < maxLives)
             {
                 int restDelta = PERIOD_HEALTH_RECOVERY - System.Convert.ToInt32(deltaTimeHealth);
                 // Добавим оставшихся сердечек по будущему тику
-                int extraDelta = PERIOD_HEALTH_RECOVERY * ((int)(maxLives - count) - 1);
+                int extraDelta = PERIOD_HEALTH_RECOVERY * ((int)(maxLives - v) - 1);
                 int deltaMax = restDelta + extraDelta;
                 LocalNotifier.CreateNotification (
                     NOTIFICATION_PLACEMENT_FULL,

@@ -27,6 +27,7 @@ public class MissleItem : BoostItem
 	{
 		base.Reused();
 
+		multiplier = 1;
 		startParticle.SetActive(false);
 		lighting.enabled = false;
 
@@ -54,6 +55,18 @@ public class MissleItem : BoostItem
 	protected override IEnumerator Collecting()
 	{
 		const int widthMultiplier = 1;
+
+		AbstractItem pair = curPair;
+		if (pair is BoostItem)
+		{
+			// Two kites fire twice the rockets.
+			if (pair.type == type)
+			{
+				multiplier = 2;
+			}
+			Broadcaster.SendEvent("ComboCollected", new [] { this, pair }, new GameObject[0]);
+			yield return consumePair();
+		}
 
 		// Glow fades in over 0.3 s, then ten flash-and-particle rounds play before any launch.
 		GetComponent<AircraftMachine>().MovePlot();

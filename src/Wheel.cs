@@ -161,14 +161,12 @@ public class Wheel : ShadeWindow
         Broadcaster.Broadcast("PlayOneShot", "btnClick");
         var price = WheelPref.spinCost;
         lastPrice = price;
-        new Net.OpLogConnector.WheelOpLog(price > 0 ? "PAID" : "FREE").Save();
-        // The spin is logged before the crystal check, so a spin refused for lack of crystals is
-        // still logged.
         if (UserPrefs.crystals < price)
         {
             UIManager.UI<ShopWindow>().Show("Wheel");
             yield break;
         }
+        new Net.OpLogConnector.WheelOpLog(price > 0 ? "PAID" : "FREE").Save();
 
         if (price > 0)
         {

@@ -170,7 +170,7 @@ namespace Tests
         }
 
         [Fact]
-        public void BombSwappedOntoARocketBoosterStaysAndTheRocketsFire()
+        public void BombSwappedOntoARocketBoosterGoesWithItAndTheRocketsFire()
         {
             Open(6);
             Put(8, 5, ItemType.FLAPPER);
@@ -178,11 +178,35 @@ namespace Tests
             var bomb = Grid[8, 6].item;
             Swipe(8, 6, "left");
             Settle();
-            // A bomb does not take a rocket booster as its pair: the swap is undone (the bomb never stands in the rocket
-            // booster's cell; a rocket may still hit it where it was), and the rocket booster fires.
-            Assert.NotSame(bomb, Grid[8, 5].item);
+            // A bomb does not take a rocket booster as its pair, but the rocket booster takes the bomb: both leave.
+            Assert.DoesNotContain(bomb, Grid.items);
             Assert.DoesNotContain(Grid.items, i => i is MissleItem);
             Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void TwoRocketBoostersLeaveTogetherAndFireElevenRockets()
+        {
+            Open(6);
+            Put(4, 4, ItemType.FLAPPER);
+            Put(4, 5, ItemType.FLAPPER);
+            Settle();
+            var sounds = new GameObject("sounds").AddComponent<Sounds>();
+            Broadcaster.Subscribe(sounds.gameObject, "PlayOneShot", "PlayOneShotWithoutSkip");
+            var kites = new[] { Grid[4, 4].item, Grid[4, 5].item };
+            Swipe(4, 4, "right");
+            Settle();
+            Assert.Contains("kiteXkite", sounds.played);
+            Assert.Equal(11, sounds.played.Count(s => s == "rocket_bang"));
+            Assert.All(kites, k => Assert.DoesNotContain(k, Grid.items));
+            Assert.Empty(Host.Errors);
+        }
+
+        class Sounds : MonoBehaviour
+        {
+            public System.Collections.Generic.List<string> played = new System.Collections.Generic.List<string>();
+            void PlayOneShot(string name) => played.Add(name);
+            void PlayOneShotWithoutSkip(string name) => played.Add(name);
         }
     }
 }

@@ -68,6 +68,8 @@ namespace Tests
             Tap("Canvas/BuyTurns(Clone)/Close");
             Harness.RunUntil(() => UIManager.Active<MenuRetry>());
             Assert.Equal(lives - 1, HealthPrefs.count);
+            // Full again one recovery period after the first life is lost.
+            Assert.InRange((LocalNotifier.Scheduled.Single(n => n.id == "health_full").at - System.DateTime.Now).TotalSeconds, 1790, 1800);
             Assert.Equal(1u, UserPrefs.lastLevel);
             Tap("Canvas/MenuRetry(Clone)/Retry");
             Harness.RunUntil(() => UIManager.Active<MenuPlay>() && !UIManager.Active<MenuRetry>());

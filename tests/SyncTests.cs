@@ -127,18 +127,21 @@ namespace Tests
         }
 
         [Fact]
-        public void NewerServerPatchChangesLevelOneAndAnOlderOneIsNotSent()
+        public void NewerServerPatchChangesLevelsOneAndFourAndAnOlderOneIsNotSent()
         {
             Harness.Server.AddPatch(1, 0, "2099-01-01", Patch);
             Harness.Server.AddPatch(2, 0, "2000-01-01", Patch);
+            Harness.Server.AddPatch(4, 0, "2099-01-01", Patch);
             try
             {
                 Install();
-                Harness.RunUntil(() => PatchConnector.GetLevelPatch(1) != null);
+                Harness.RunUntil(() => PatchConnector.GetLevelPatch(1) != null && PatchConnector.GetLevelPatch(4) != null);
                 Assert.Null(PatchConnector.GetLevelPatch(2));
                 var level = LevelDescriptor.Get(1);
                 Assert.Equal(9, level.turns);
                 Assert.Equal("2099-01-01", level.version);
+                Assert.Equal(9, LevelDescriptor.Get(4).turns);
+                Assert.Empty(Host.Errors);
             }
             finally
             {
@@ -181,8 +184,13 @@ namespace Tests
 
             Install(2);
             var second = Synced();
+            HealthPrefs.death();
+            account.lastLevel = 3;
+            var room = Object.FindObjectOfType<TopPanel>();
             LogIn("anna@example.com", "secret1");
             Harness.RunUntil(() => AbstractConnector.id == account.id && UserPrefs.crystals == 12 && GameObject.Find("Canvas/LorvinoProfile") == null);
+            // The room reloads with the account's values.
+            Harness.RunUntil(() => Object.FindObjectOfType<TopPanel>() is TopPanel top && top != room && top.LabelHealth.GetComponent<Text>().text == "5");
             Assert.Equal("anna@example.com", UserPrefs.email);
             Assert.NotEqual(second.id, account.id);
         }

@@ -63,6 +63,9 @@ namespace Tests
             Harness.RunUntil(() => UIManager.Active<ShopWindow>() || UIManager.Active<Waiting>());
             Assert.Equal(1499u, UserPrefs.crystals);
             Assert.True(wheel.spin.interactable);
+            // The refused spin is not saved as the last spin.
+            Harness.RunUntil(() => Harness.Server.Find(Net.AbstractConnector.id) != null && Net.OpLogConnector.CanSync(Net.OpLogConnector.ModGroup.PROFILE));
+            Assert.Equal(0, Harness.Server.Find(Net.AbstractConnector.id).lastSpin);
 
             UserPrefs.IncCrystals(501, "OFFER");
             Tap(wheel.spin);

@@ -566,9 +566,9 @@ namespace Net
                 yield break;
             }
 
-            // Also checked inside SyncPrefs; here Reset runs for any id change, including when the
-            // current id is 0.
-            if (id != p.id)
+            // An id change from another account is handled inside SyncPrefs, which also reloads the
+            // scene; here Reset runs only when the current id is 0.
+            if (id != p.id && id <= 0)
             {
                 Reset();
             }
