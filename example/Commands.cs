@@ -46,7 +46,7 @@ namespace Example
 
         static float Seconds(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
-        /// <summary>An object by its path from a scene root ("Canvas/MenuPlay/Play"), or by its name alone.</summary>
+        /// <summary>An object by its path from a scene root ("Canvas/MenuPlay(Clone)/Play"), or by its name alone.</summary>
         public static GameObject Find(string path)
         {
             var found = GameObject.Find(path.StartsWith("/") ? path : "/" + path) ?? GameObject.Find(path);
@@ -121,6 +121,8 @@ namespace Example
             foreach (var top in UnityEngine.Object.FindObjectsOfType<TopPanel>())
                 sb.AppendLine("top panel: " + string.Join(", ", top.GetComponentsInChildren<Text>()
                     .Where(t => t.enabled && !string.IsNullOrWhiteSpace(t.text)).Select(t => t.name + " " + t.text)));
+            foreach (var badge in UnityEngine.Object.FindObjectsOfType<MessageCount>().Select(c => c.GetComponent<Text>()))
+                sb.AppendLine("mailbox badge: " + (badge.enabled ? badge.text : "hidden"));
             foreach (var window in Windows())
             {
                 sb.AppendLine("window " + window.name + ":");

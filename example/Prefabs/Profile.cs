@@ -38,7 +38,7 @@ namespace Example
             Make.Set(c, ("nickname", Input("Nickname", ct, c, true)), ("inputEmail", Input("Email", ct, c, true)),
                 ("inputPassword", Input("Password", ct, c, true)), ("confirmPassword", Input("Confirm", ct, c, true)),
                 ("accept", accept), ("avatar", Avatars(ct)), ("rules", rules), ("savePanel", savePanel), ("parrent", profile),
-                ("registration", FormButton("Registration", ct, c, "NewUserRegistration")),
+                ("registration", FormButton("Registration", ct, c, "StartCoroutine", "NewUserRegistration")),
                 ("saveButton", FormButton("Save", savePanel.transform, c, "Save")), ("email", ""), ("password", ""));
 
             var disabled = Make.Obj("Disabled", t, typeof(RectTransform), typeof(Image));
@@ -58,9 +58,9 @@ namespace Example
             return field;
         }
 
-        static Button FormButton(string name, Transform parent, MonoBehaviour panel, string method)
+        static Button FormButton(string name, Transform parent, MonoBehaviour panel, string method, string argument = null)
         {
-            var b = Make.Button(name, parent, panel, method);
+            var b = Make.Button(name, parent, panel, method, argument);
             b.gameObject.AddComponent<CanvasGroup>();
             b.gameObject.AddComponent<Shadow>();
             b.gameObject.AddComponent<BetterOutline>();

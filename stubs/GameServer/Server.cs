@@ -80,6 +80,7 @@ namespace GameServer
         readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
         long nextAccount = 1, nextMessage = 1;
         HttpListener listener;
+        int inHand;
 
         public int Port { get; private set; }
 
@@ -124,7 +125,8 @@ namespace GameServer
                     HttpListenerContext ctx;
                     try { ctx = await l.GetContextAsync(); }
                     catch { break; }
-                    _ = Task.Run(() => Handle(ctx));
+                    Interlocked.Increment(ref inHand);
+                    _ = Task.Run(() => { try { Handle(ctx); } finally { Interlocked.Decrement(ref inHand); } });
                 }
             });
         }
@@ -132,6 +134,7 @@ namespace GameServer
         public void Stop()
         {
             if (listener == null) return;
+            SpinWait.SpinUntil(() => Volatile.Read(ref inHand) == 0); // the requests in hand finish and are saved
             listener.Stop();
             listener.Close();
             listener = null;
@@ -142,10 +145,14 @@ namespace GameServer
         /// <summary>When set, the accounts and messages are kept in this file: read at Start, written after each request,
         /// so a server started again goes on where it stopped (as the real one would).</summary>
         public string StateFile;
-        class State { public List<Account> accounts; public List<Message> messages; public long nextAccount, nextMessage; }
+        class State { public List<Account> accounts; public List<Message> messages; public long nextAccount, nextMessage; public HashSet<string> everLinked = new HashSet<string>(), invitesRewarded = new HashSet<string>(); }
 
-        void Save() =>
-            File.WriteAllText(StateFile, JsonSerializer.Serialize(new State { accounts = accounts.Values.ToList(), messages = messages, nextAccount = nextAccount, nextMessage = nextMessage }, JsonOpts));
+        // Written beside and moved into place, so a quit while writing leaves the last whole file.
+        void Save()
+        {
+            File.WriteAllText(StateFile + ".tmp", JsonSerializer.Serialize(new State { accounts = accounts.Values.ToList(), messages = messages, nextAccount = nextAccount, nextMessage = nextMessage, everLinked = everLinked, invitesRewarded = invitesRewarded }, JsonOpts));
+            File.Move(StateFile + ".tmp", StateFile, true);
+        }
 
         void Load()
         {
@@ -155,6 +162,8 @@ namespace GameServer
             messages.AddRange(state.messages);
             nextAccount = state.nextAccount;
             nextMessage = state.nextMessage;
+            everLinked.UnionWith(state.everLinked);
+            invitesRewarded.UnionWith(state.invitesRewarded);
         }
 
         public Account Register()

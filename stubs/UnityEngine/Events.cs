@@ -25,7 +25,7 @@ namespace UnityEngine.Events
             var arg = argument ?? eventArg;
             if (target is MonoBehaviour mb)
             {
-                if (!Messages.Invoke(mb, methodName, arg)) Debug.LogError("UnityEvent: no method " + methodName + " on " + target);
+                if (!Messages.Invoke(mb, methodName, arg, false)) Debug.LogError("UnityEvent: no method " + methodName + " on " + target);
                 return;
             }
             var m = target.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)

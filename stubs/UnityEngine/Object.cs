@@ -256,8 +256,8 @@ namespace UnityEngine
             return cache[key] = m;
         }
 
-        /// <summary>Returns whether a method of that name was found.</summary>
-        public static bool Invoke(MonoBehaviour target, string name, object arg)
+        /// <summary>Returns whether a method of that name was found. A persistent call (startCoroutine false) drops what the method returns, as Unity's does.</summary>
+        public static bool Invoke(MonoBehaviour target, string name, object arg, bool startCoroutine = true)
         {
             var m = (arg != null ? Find(target.GetType(), name, 1, arg.GetType()) ?? Find(target.GetType(), name, 1) : null) ?? Find(target.GetType(), name, 0) ?? Find(target.GetType(), name, 1);
             if (m == null) return false;
@@ -274,7 +274,7 @@ namespace UnityEngine
             object result;
             try { result = m.Invoke(target, args); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return true; }
-            if (result is IEnumerator routine && target.gameObject.activeInHierarchy) target.StartCoroutine(routine);
+            if (startCoroutine && result is IEnumerator routine && target.gameObject.activeInHierarchy) target.StartCoroutine(routine);
             return true;
         }
     }
