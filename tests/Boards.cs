@@ -31,10 +31,11 @@ namespace Tests
         public static void Swipe(Cell from, Cell to) =>
             Swipe(from.row, from.column, to.row > from.row ? "down" : to.row < from.row ? "up" : to.column > from.column ? "right" : "left");
 
-        /// <summary>Puts a new piece of the type into the cell, in place of the one there.</summary>
+        /// <summary>Puts a new piece of the type into the cell (one in the rows under the view too), in place of the one
+        /// there.</summary>
         public static void Put(int row, int column, ItemType type)
         {
-            var cell = Grid[row, column];
+            var cell = Grid.curPage.GetScrolledCell(row, column);
             cell.item.SilentCollect(true);
             var item = Object.FindObjectOfType<ItemFactory>().Create(type);
             item.transform.position = cell.transform.position;

@@ -18,6 +18,9 @@ namespace Tests
         {
             Host.Reset();
             Debug.Verbose = false;
+            // The same draws on every run: the engine's Random, seeded as Unity's can be, and the piece factory's own.
+            UnityEngine.Random.InitState(17);
+            typeof(ItemFactory).GetField("random", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new System.Random(17));
             // A fresh save folder for each test: the saves' log, which the game opens once per launch, is closed and
             // opened again there, as a new install would.
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));

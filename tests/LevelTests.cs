@@ -59,6 +59,12 @@ namespace Tests
         public void LosingSpendsALifeAndOffersARetry()
         {
             Open(1);
+            // No ① on the board, so that the one move cannot meet the goal with what falls after it; ③ over and under
+            // (2,3) make that move.
+            Pattern();
+            Put(1, 3, Grid[2, 2].item.type);
+            Put(3, 3, Grid[2, 2].item.type);
+            Settle();
             var lives = HealthPrefs.count;
             Turns.turns = 1;
             Move(false);

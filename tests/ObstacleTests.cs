@@ -11,14 +11,19 @@ namespace Tests
 {
     public class ObstacleTests
     {
-        /// <summary>Recolours the plain pieces (not the iced ones) so that no line or square is on the board, and
-        /// has drop-down pieces, which never match, refill it.</summary>
+        /// <summary>Recolours the plain pieces (not the iced ones) so that no line or square is on the board, nor in
+        /// the rows a tall board scrolls to; leaves one move standing (⑤⑤, a gap and a ⑤, in the bottom row), as a board
+        /// without a move is shuffled at random; and has drop-down pieces, which never match, refill it.</summary>
         static void Calm()
         {
             var analyzer = Loop.GetComponent<CombinationAnalyzer>();
-            foreach (var cell in Grid.Where(c => c.item is CollectableItem i && i.cover == null).ToArray())
-                for (int k = 0; k < 4 && (k == 0 || analyzer.IsMatchAvailable()); k++)
+            var cells = Grid.curPage.Where(c => c.item is CollectableItem i && i.cover == null).ToArray();
+            foreach (var cell in cells) Put(cell.row, cell.column, ItemType.BASE1 + (cell.row + 2 * cell.column) % 4);
+            // Then another colour only where the pattern makes a line with a piece left as it was (an iced one).
+            foreach (var cell in cells)
+                for (int k = 1; k < 4 && analyzer.IsMatchAvailable(cell.item); k++)
                     Put(cell.row, cell.column, ItemType.BASE1 + (cell.row + 2 * cell.column + k) % 4);
+            foreach (var column in new[] { 2, 3, 5 }) Put(Grid.Max(c => c.row), column, ItemType.BASE5);
             Object.FindObjectOfType<ItemFactory>().itemsToSpawn.AddRange(Enumerable.Repeat(ItemType.DROPDOWN, 30));
         }
 
@@ -150,7 +155,8 @@ namespace Tests
             Open(9);
             Calm();
             void HitAll(ItemType t) { foreach (var i in Grid.items.Where(i => i.type == t).ToArray()) ((IHitableItem)i).Hit(); }
-            void AnyMove() { var m = Loop.GetComponent<CombinationAnalyzer>().First(m => m.src != m.dst); Swipe(m.src, m.dst); Settle(); }
+            // A swipe counts only while the loop waits for one, so the board settles first.
+            void AnyMove() { Settle(); var m = Loop.GetComponent<CombinationAnalyzer>().First(m => m.src != m.dst); Swipe(m.src, m.dst); Settle(); }
             HitAll(ItemType.OYSTER);
             ((IHitableItem)Grid.items.First(i => i.type == ItemType.OYSTER_OPEN)).Hit();
             Harness.RunUntil(() => Goal(ItemType.PEARL) == 1);
@@ -160,8 +166,11 @@ namespace Tests
             var machine = (IHitableItem)Grid.items.First(i => i.type == ItemType.POP_CORN);
             for (int k = 0; k < 4; k++) machine.Hit();
             Settle();
+            // Four pieces of ⑥ (a colour the board had no more of): those still there and those a cascade took.
+            var taken = new GameObject("taken").AddComponent<Taken>();
+            Broadcaster.Subscribe(taken.gameObject, "ItemCollected");
             AnyMove();
-            Assert.Equal(4, Count(ItemType.BASE6));
+            Assert.Equal(4, Count(ItemType.BASE6) + taken.sixes);
             HitAll(ItemType.OYSTER);
             HitAll(ItemType.OYSTER_OPEN);
             while (Grid.items.FirstOrDefault(i => i.type.ToString().StartsWith("AL_")) is IHitableItem egg) egg.Hit();
@@ -172,6 +181,12 @@ namespace Tests
             Assert.Empty(Host.Errors);
         }
 
+        class Taken : MonoBehaviour
+        {
+            public int sixes;
+            void ItemCollected(ItemType type) { if (type == ItemType.BASE6) sixes++; }
+        }
+
         /// <summary>Level 10: the hidden object under the cookies is found once its cookies are gone; with nothing left
         /// to take on the first page the board turns to the second, a single row, where a move that leaves no other
         /// move makes the board shuffle, under its notice, into one with a move and no line.</summary>
@@ -180,15 +195,15 @@ namespace Tests
         {
             Open(10);
             Calm();
+            // A move of ⑥ in the top rows, away from the cookies, so that the one Calm leaves stays.
+            void Move() { Put(0, 0, ItemType.BASE6); Put(0, 1, ItemType.BASE6); Put(1, 2, ItemType.BASE6); Settle(); Swipe(Grid[1, 2], Grid[0, 2]); }
             var hidden = Object.FindObjectOfType<HiddenSystem>().objects.Single();
             foreach (var cell in hidden.affectedCells) cell.BoostImpact(false, true);
-            var move = Loop.GetComponent<CombinationAnalyzer>().First(m => m.src != m.dst);
-            Swipe(move.src, move.dst);
+            Move();
             Settle();
             Assert.Equal(1u, Goal(ItemType.HIDDEN1));
             foreach (var cell in Grid.Where(c => c.cover == CellCoverType.COOKIE)) cell.BoostImpact(false, true);
-            move = Loop.GetComponent<CombinationAnalyzer>().First(m => m.src != m.dst);
-            Swipe(move.src, move.dst);
+            Move();
             Harness.RunUntil(() => Grid.page == 1 && Settled);
             // One move: ①①②① lines up three, and the pieces that come in leave no two alike side by side.
             var row = new[] { 0, 0, 1, 0, 2, 3, 2, 3, 2 };
