@@ -120,7 +120,9 @@ public class BoostPrefs
     }
     public void IncCount(string reason, int cnt = 1, string subReason = null, int crystals = 0, int coins = 0)
     {
-        count += ( uint )cnt;
+        // Adds to the stored count, not to the one read during infinite or while locked.
+        ExtPlayerPrefs.SetInt( PREFIX + COUNT_SUFFIX, ExtPlayerPrefs.GetInt( PREFIX + COUNT_SUFFIX, 0 ) + cnt );
+        Broadcaster.SendEvent( "ChangedCountBoost", null );
         new Net.OpLogConnector.BoostOpLog( type, reason, cnt, subReason, crystals, coins ).Save(true, true);
     }
 

@@ -136,8 +136,8 @@ public class CustomPrefs : MonoBehaviour
     }
 
     /// <summary>
-    /// Values read back from the log are strings, parsed on first Get as float, int or long and
-    /// cached as that type. Other types go to the cast unparsed.
+    /// Values read back from the log are strings, parsed on first Get as float, int, long or any
+    /// other convertible type and cached as that type.
     /// </summary>
     public static T Get<T>(string key, T def)
     {
@@ -152,6 +152,8 @@ public class CustomPrefs : MonoBehaviour
                     res = int.Parse((string)res);
                 else if (typeof(T) == typeof(long))
                     res = long.Parse((string)res);
+                else
+                    res = Convert.ChangeType(res, typeof(T));
 
                 cache[key] = res;
             }

@@ -121,6 +121,11 @@ namespace Tests
             Play();
             Assert.Equal(UnityEngine.Object.FindObjectOfType<LevelManager>().descriptor.turns + 5, UnityEngine.Object.FindObjectOfType<TurnCounter>().turns);
             Assert.Equal(1u, new BoostPrefs(BoostType.PLUS5).count);
+            // A charge granted meanwhile is kept for after the infinite time.
+            var plus5 = new BoostPrefs(BoostType.PLUS5);
+            plus5.IncCount("WHEEL");
+            plus5.infinite = DateTime.Now.AddSeconds(-1);
+            Assert.Equal(1u, plus5.count);
         }
 
         [Fact]
@@ -166,14 +171,16 @@ namespace Tests
         public void ToolsUnlockAfterTheirLevelWithAFreeCharge()
         {
             Launch(3, () => new BoostPrefs(BoostType.BALL).IncCount("TEST", 2));
-            // BIRD opens after level 2, BALL after level 3: a stored charge of a locked tool reads as none.
+            new BoostPrefs(BoostType.BALL).IncCount("DAILY_BONUS");
+            // BIRD opens after level 2, BALL after level 3: a stored charge of a locked tool reads as none, and one
+            // granted meanwhile adds to it.
             Assert.True(new BoostPrefs(BoostType.BIRD).unlocked);
             Assert.Equal(0u, new BoostPrefs(BoostType.BALL).count);
             Play();
             Assert.Equal(new[] { BoostType.BIRD }, UnityEngine.Object.FindObjectsOfType<ButtonsBehaviour>().Select(b => b._type));
             UserPrefs.lastLevel = 4;
             BoostPrefs.LastLevelChanged();
-            Assert.Equal(2u, new BoostPrefs(BoostType.BALL).count);
+            Assert.Equal(3u, new BoostPrefs(BoostType.BALL).count);
             Assert.Equal(1u, new BoostPrefs(BoostType.BALL3).count);
         }
     }

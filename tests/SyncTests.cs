@@ -231,5 +231,17 @@ namespace Tests
                 lines = new StreamReader(f).ReadToEnd().Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l != "").ToArray();
             Assert.Equal(new[] { "+\ta\ttab\\there", "+\tc\t3" }, lines);
         }
+
+        [Fact]
+        public void ABoolIsReadBackAfterARestart()
+        {
+            Harness.Fresh();
+            CustomPrefs.Set("flag", true);
+            // The process starts again: the log is closed, and the game, loaded anew, reads the prefs back from it.
+            ((TextWriter)typeof(CustomPrefs).GetField("log", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Dispose();
+            var prefs = new System.Runtime.Loader.AssemblyLoadContext("restart", true).LoadFromAssemblyPath(typeof(CustomPrefs).Assembly.Location).GetType("CustomPrefs");
+            Assert.Equal(true, prefs.GetMethod("Get").MakeGenericMethod(typeof(bool)).Invoke(null, new object[] { "flag", false }));
+            ((TextWriter)prefs.GetField("log", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Dispose();
+        }
     }
 }

@@ -89,6 +89,8 @@ namespace Tests
             Tap("Refill");
             Assert.Equal(HealthPrefs.maxLives, HealthPrefs.count);
             Assert.Equal(100u, UserPrefs.crystals);
+            // Full again: no reminder that the lives are full.
+            Assert.DoesNotContain(LocalNotifier.Scheduled, n => n.id == "health_full");
             Closed<BuyHealth>();
             Tap("Play");
             InScene("level");
