@@ -229,6 +229,7 @@ public class AvatarLoader : MonoBehaviour
 			{
 				// ignored
 			}
+			www.Dispose();
 			fetchQueue.Remove(task);
 			// Pads each request to at least MIN_DELAY seconds; a fetch that took 0.03 s waits
 			// another 0.07 s.

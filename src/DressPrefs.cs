@@ -52,9 +52,8 @@ public class DressPrefs
         foreach (var i in array)
             if (i.CatName == CatName && i.Conf.SlotName == d.Conf.SlotName && i.DressName != d.DressName)
             {
-                // Cleared before logging, so the OFF entry has a null cat.
                 i.CatName = null;
-                new DressOpLog("OFF", i.DressName, i.CatName, 0).Save(false, true);
+                new DressOpLog("OFF", i.DressName, CatName, 0).Save(false, true);
             }
 
         new DressOpLog(reason, d.DressName, d.CatName, cost).Save(false, true);

@@ -174,8 +174,8 @@ public class EventPrefs
 
     public void FirstRun()
     {
-        _state = EVENT_PREFS_STATE.UNLOCKED;
         expires = DateTime.Now.AddDays(7);
+        _state = EVENT_PREFS_STATE.UNLOCKED;
         Checkpoint("UNLOCK");
     }
 

@@ -21,13 +21,12 @@ class GameLog : MonoBehaviour {
 	private float startedTime;
 
 	/// <summary>
-	/// Share of FPS samples per bucket; sums to 1. With no samples the sum is 0 and every entry
-	/// comes out NaN.
+	/// Share of FPS samples per bucket; sums to 1. With no samples every entry comes out 0.
 	/// </summary>
 	public static float[] FpsStat {
 		get {
 			var sum = fpsStat.Sum();
-			return fpsStat.Select(i => (float)i / sum).ToArray(); 
+			return fpsStat.Select(i => (float)i / Mathf.Max(sum, 1)).ToArray(); 
 		}
 	}
 	/// <summary>
@@ -141,7 +140,7 @@ class GameLog : MonoBehaviour {
 		for (int i = 0; i < 3; i++) {
 			yield return new WaitForSeconds(1);
 			if (gridLoop.state != GridLoop.LoopState.WAIT_CMD && gridLoop.state != GridLoop.LoopState.INIT) {
-				i = 0;
+				i = -1;
 			}
 		}
 		Save();

@@ -233,10 +233,12 @@ public class PricingConnector : Net.AbstractConnector
                 {
                     var resp = JsonUtility.FromJson<PricingTransfer>(www.text);
                     pricing = resp;
+                    www.Dispose();
                     break;
                 }
                 else
                 {
+                    www.Dispose();
                     yield return new WaitForSeconds(10f);
                 }
             }

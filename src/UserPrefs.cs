@@ -169,7 +169,7 @@ public static class UserPrefs
         }
         set
         {
-            var changed = lastLevel != value;
+            var changed = lastLevel < value;
             ExtPlayerPrefs.SetInt(LAST_LEVEL_KEY, Mathf.Max((int)value, (int)lastLevel));
 
             if (changed)
