@@ -229,8 +229,8 @@ public class Cell : MonoBehaviour
       LineSprite.gameObject.SetActive(false);
       moveArrow.gameObject.SetActive(false);
     }
-    rightWall.SetActive(cellDesc.rightWall);
-    downWall.SetActive(cellDesc.downWall);
+    rightWall.SetActive(cellDesc != null && cellDesc.rightWall);
+    downWall.SetActive(cellDesc != null && cellDesc.downWall);
   }
 
   private void Reused()

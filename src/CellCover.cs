@@ -86,7 +86,7 @@ public class CellCover : MonoBehaviour
 
         float a = sr.color.a;
         a = Mathf.Sqrt(a);
-        a -= Time.deltaTime * 4 - stoppedAddendum;
+        a -= Time.deltaTime * 4 + stoppedAddendum;
         if (a <= 0)
           sr.sprite = null;
         else

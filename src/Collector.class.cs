@@ -28,10 +28,10 @@ public class Collector : MonoBehaviour {
 
     void ReLoad() {
         var target = descriptor.target;
-        // The first target.Length child items are reused in order; there must be at least that
-        // many or indexing throws.
+        // The first target.Length child items, hidden ones included, are reused in order; there
+        // must be at least that many or indexing throws.
         children = new CollectorItem[target.Length];
-        var elms = GetComponentsInChildren<CollectorItem>();
+        var elms = GetComponentsInChildren<CollectorItem>(true);
         for (var i=0;i<target.Length;i++) {
             var child = elms[i];
             child.target = target[i].count;
@@ -39,9 +39,8 @@ public class Collector : MonoBehaviour {
             child.item = target[i].itemType;
             children [i] = child;
         }
-        // Hides the extra child items; j is never below target.Length here, so the check always
-        // passes as false.
-        for (int j = target.Length; j < elms.Length; j++) {
+        // Shows the reused child items and hides the extra ones.
+        for (int j = 0; j < elms.Length; j++) {
             elms[j].gameObject.SetActive(j<target.Length);
         }
         _completed = false;

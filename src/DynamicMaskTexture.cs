@@ -90,6 +90,7 @@ public class DynamicMaskTexture : MonoBehaviour
             }
 
             MonoBehaviour.Destroy(spritetex);
+            MonoBehaviour.Destroy(sprite.sprite);
             sprite.color = Color.clear;
         }
         else
@@ -113,7 +114,7 @@ public class DynamicMaskTexture : MonoBehaviour
     /// </summary>
     void MkTexture(int shakal = 3)
     {
-        // Frees any earlier texture before building a new one.
+        // Frees any earlier texture and its sprite before building a new one.
         OnDestroy();
         var img = GetComponent<Image>();
 
@@ -126,8 +127,8 @@ public class DynamicMaskTexture : MonoBehaviour
         var screenPos = RectTransformUtility.WorldToScreenPoint(Camera.main, corners[0]);
         var lastScreenPos = RectTransformUtility.WorldToScreenPoint(Camera.main, corners[2]);
 
-        // Screen.dpi is 0 on some platforms; this path is not guarded against it here.
-        float pixelPitch = (shakal * Screen.dpi / 96);
+        // Screen.dpi is 0 on some platforms; it is floored at 72, as for the holes below.
+        float pixelPitch = (shakal * Mathf.Max(Screen.dpi, 72) / 96);
 
         int textureW = Mathf.CeilToInt(((lastScreenPos.x) - (screenPos.x)) / pixelPitch);
         int textureH = Mathf.CeilToInt(((lastScreenPos.y) - (screenPos.y)) / pixelPitch);
@@ -178,6 +179,7 @@ public class DynamicMaskTexture : MonoBehaviour
     {
         if (texture != null)
         {
+            MonoBehaviour.Destroy(GetComponent<Image>().sprite);
             DestroyTexture(texture);
             texture = null;
         }

@@ -205,6 +205,18 @@ namespace Tests
             Assert.False(UIManager.Active<TutorialWindow>());
         }
 
+        /// <summary>A device that reports no screen dpi still gets the tutorial's shade with its hole.</summary>
+        [Fact]
+        public void TutorialShadeIsBuiltWhenTheScreenReportsNoDpi()
+        {
+            Harness.Fresh();
+            typeof(Screen).GetProperty("dpi").SetValue(null, 0f);
+            Example.Game.Setup();
+            var mask = Opened<TutorialWindow>().GetComponentInChildren<DynamicMaskTexture>().GetComponent<UnityEngine.UI.Image>();
+            Until(() => mask.sprite != null || Host.Errors.Count > 0);
+            Assert.Empty(Host.Errors);
+        }
+
         [Fact]
         public void AKilledLevelIsReportedAsSkippedOnceAndAFinishedOneIsNot()
         {

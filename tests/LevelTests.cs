@@ -115,6 +115,16 @@ namespace Tests
             Assert.Equal(turns - 1, Turns.turns);
         }
 
+        /// <summary>Level 1's one goal hides the other counters; level 4's four goals, given next, show four again.</summary>
+        [Fact]
+        public void GoalCountersHiddenForFewerGoalsComeBackForMore()
+        {
+            Open(1);
+            Goals.descriptor = LevelDescriptor.Get(4);
+            Assert.Equal(4, Goals.children.Length);
+            Assert.All(Goals.children, c => Assert.True(c.gameObject.activeInHierarchy));
+        }
+
         /// <summary>The shapes a swap of (3,2) to the right can make, the pieces they take and the bonus they leave.</summary>
         [Theory]
         [InlineData("line3", 3, ItemType.ANY)]

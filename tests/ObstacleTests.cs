@@ -80,6 +80,20 @@ namespace Tests
             Assert.Empty(Host.Errors);
         }
 
+        /// <summary>A cookie that breaks while the loop is stopped (as once a level is won) goes at once, and its
+        /// sprite with it.</summary>
+        [Fact]
+        public void CoverBrokenWhileTheLoopIsStoppedLeavesNoSprite()
+        {
+            Open(7);
+            var cell = Grid.First(c => c.cover == CellCoverType.COOKIE);
+            Loop.Stop();
+            cell.BoostImpact(false, true);
+            for (int i = 0; i < 10; i++) Host.Frame();
+            Assert.Equal(CellCoverType.NONE, cell.cover);
+            Assert.Null(cell.cellCover.oldCoverBase.sprite);
+        }
+
         /// <summary>Level 8: jelly left alone for a turn eats a piece beside it, and its goal grows by one; a hit
         /// clears a jelly and counts it.</summary>
         [Fact]
