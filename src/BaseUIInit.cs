@@ -81,6 +81,7 @@ public class BaseUIInit : MonoBehaviour {
     void LevelStarted() {
         // A repeated "LevelStarted" restarts the intro instead of running two copies at once.
         StopAllCoroutines();
+        completed = false;
         StartCoroutine(Starting());
     }
 

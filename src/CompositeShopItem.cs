@@ -69,7 +69,7 @@ public class CompositeShopItem : ShopItem
             try
             {
                 // Reads N from a tag like "[img=N]"; any parse failure falls back to image 0.
-                imgIndex = int.Parse(Offer.tags.Split(new string[] { "[img=" }, StringSplitOptions.RemoveEmptyEntries)[1].Split(new string[] { "]" }, StringSplitOptions.RemoveEmptyEntries)[0]);
+                imgIndex = int.Parse(Offer.tags.Split(new string[] { "[img=" }, StringSplitOptions.None)[1].Split(new string[] { "]" }, StringSplitOptions.RemoveEmptyEntries)[0]);
             }
             catch
             {

@@ -174,9 +174,10 @@ public class MenuPlayBoost : MonoBehaviour {
     IEnumerator TimerUpdate() {
         while (prefs.isInfinite) {
             TimeSpan time = prefs.infinite - System.DateTime.Now;
-            // Only minutes and seconds are shown, so hours are dropped: 1h 05m 03s displays as
-            // 05:03.
-            infoInfiniteTimer.text = string.Format("{0:D2}:{1:D2}", (int)time.Minutes, (int)time.Seconds);
+            // Hours are shown from one hour up: 1h 05m 03s displays as 1:05:03, 5m 03s as 05:03.
+            infoInfiniteTimer.text = time.TotalHours >= 1
+                ? string.Format("{0}:{1:D2}:{2:D2}", (int)time.TotalHours, time.Minutes, time.Seconds)
+                : string.Format("{0:D2}:{1:D2}", (int)time.Minutes, (int)time.Seconds);
             yield return null;
         }
         // When the unlimited time ends, the state is worked out again from prefs.

@@ -54,7 +54,7 @@ public class Room : MonoBehaviour
 
     void OnDestroy()
     {
-        if (arrowInstance != null) Destroy(arrowInstance);
+        if (arrowInstance != null) Destroy(arrowInstance.gameObject);
     }
 
     void SetupEventTrigger()

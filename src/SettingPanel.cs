@@ -38,15 +38,18 @@ public class SettingPanel : ShadeWindow
     }
 
     /// <summary>
-    /// Runs on every enable and each ProfileSync, and AddListener adds another listener each time,
-    /// so one toggle change can invoke its handler several times.
+    /// Runs on every enable and each ProfileSync; the listeners added last time are removed first,
+    /// so one toggle change invokes its handler once.
     /// </summary>
     private void SyncOptions()
     {
+        notification.onValueChanged.RemoveAllListeners();
         notification.isOn = UserPrefs.notifications;
         notification.onValueChanged.AddListener((_) => NotificationChanged());
 
         // Unlike MainMenu, these toggles are not inverted: checked means the channel is on.
+        music.onValueChanged.RemoveAllListeners();
+        sound.onValueChanged.RemoveAllListeners();
         music.isOn = BG.active;
         sound.isOn = ES.active;
         // Listeners are attached after isOn is set, so setting the initial values does not fire

@@ -40,7 +40,7 @@ public class SlotConf : MonoBehaviour
     /// </summary>
     static void SetupDefault(Slot s)
     {
-        foreach (var i in s.transform.OfType<Transform>())
+        foreach (var i in s.transform.OfType<Transform>().ToArray())
         {
             if (Application.isPlaying)
             {

@@ -8,7 +8,7 @@ using UnityEngine;
 public class SpriteGroupColor : MonoBehaviour {
 	public Color c  = Color.white;
 
-	Color last = Color.black;
+	Color? last;
 	
 	// Update is called once per frame
 	void Update () {

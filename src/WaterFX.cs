@@ -5,6 +5,7 @@ using UnityEngine;
 public class WaterFX : MonoBehaviour {
   public Material proto;
   public Texture2D heightMap;
+  Material clone;
 
   /// <summary>
   /// A copy of proto is made so the height map and texture set here do not change the shared asset;
@@ -12,13 +13,17 @@ public class WaterFX : MonoBehaviour {
   /// </summary>
   void Awake() {
     var sr = GetComponent<SpriteRenderer>();
-    sr.material = null;
 
     if (proto != null) {
-      sr.sharedMaterial = Instantiate(proto);
+      sr.material = null;
+      sr.sharedMaterial = clone = Instantiate(proto);
     }
 
     sr.sharedMaterial.SetTexture("_HeightMap", heightMap);
     sr.sharedMaterial.SetTexture("_MainTex", sr.sprite.texture);
+  }
+
+  void OnDestroy() {
+    if (clone != null) DestroyImmediate(clone);
   }
 }

@@ -32,6 +32,7 @@ public class Wheel : ShadeWindow
     public float maxSpeed = 180f;
 
     private Animator animator;
+    private Coroutine arrange;
     /// <summary>
     /// Re-queried on every use; children without a SpriteRenderer are skipped.
     /// </summary>
@@ -123,7 +124,7 @@ public class Wheel : ShadeWindow
         }
 
         // Nudges the wheel so the arrow ends up past 125 degrees before the player can spin.
-        StartCoroutine(ArrowArrange());
+        arrange = StartCoroutine(ArrowArrange());
     }
 
     private void Update()
@@ -179,6 +180,7 @@ public class Wheel : ShadeWindow
         animator.Rebind();
         closeButton.interactable = false;
 
+        StopCoroutine(arrange);
         speed = 0;
         foreach (var i in sectorRenderers)
         {

@@ -90,6 +90,14 @@ namespace Tests
         }
 
         [Fact]
+        public void OfferTagsThatBeginWithTheImageShowThatImage()
+        {
+            var shop = OpenShop(Example.Shop.PricingJson.Replace("[onlooker][img=0]", "[img=2][onlooker]"));
+            var welcome = (CompositeShopItem)Cards(shop)[0];
+            Assert.Same(welcome.sprites[2], welcome.mainImage.sprite);
+        }
+
+        [Fact]
         public void UnpaidPurchaseGrantsNothingAndSaysWhy()
         {
             var shop = OpenShop(Example.Shop.PricingJson);

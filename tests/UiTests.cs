@@ -143,6 +143,15 @@ namespace Tests
             Assert.False(sounds.isPlaying);
             Tap("Notifications");
             Assert.False(UserPrefs.activeSound || UserPrefs.notifications);
+
+            // Opened again, one change runs its handler once: switching sound on plays no click.
+            Tap("Close");
+            Closed<SettingPanel>();
+            Tap("SettingsButton");
+            Opened<SettingPanel>();
+            Tap("SoundOn");
+            Assert.True(UserPrefs.activeSound);
+            Assert.False(sounds.isPlaying);
         }
 
         [Fact]
