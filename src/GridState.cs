@@ -317,9 +317,8 @@ public class GridState : MonoBehaviour, IEnumerable<Cell> {
 		for (int i = 0; i < pages.Count; i++) 
 			pages[i].gameObject.SetActive(true);
 
-		// Duration in seconds equals the page difference; when from is less than to it is
-		// negative, so the loop is skipped and the pages jump at once.
-		float timeout = from - to;
+		// Duration in seconds equals the page difference, in either direction.
+		float timeout = Mathf.Abs(from - to);
 
 		for (float f = 0; f < timeout; f += Time.deltaTime) {
 			var t = Mathf.Sin(Mathf.PI/2 * f / timeout);

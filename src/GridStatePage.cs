@@ -70,8 +70,7 @@ public class GridStatePage : MonoBehaviour, IEnumerable<Cell>
             catch (Exception) { }
         }
 
-        // Assumes at least 10 rows; the setter does not bounds-check, unlike the getter.
-        for (int i = 0; i < 10; i++)
+        for (int i = 0; i < rows.Length; i++)
         {
             for (int j = 0; j < 10; j++)
             {
@@ -500,7 +499,7 @@ public class GridStatePage : MonoBehaviour, IEnumerable<Cell>
         {
             // Bounding box of the occupied cells in local units, matching the -4 + column and 4.5
             // - row placement used for cells. The returned offset centres that box on the origin.
-            float xl = 10, xr = 0, yt = 10, yb = 0, avgy = 4.5f, avgx = -4;
+            float xl = 10, xr = -10, yt = 10, yb = -10, avgy = 4.5f, avgx = -4;
             for (int i = 0; i < this.pageDescriptor.rows.Length; i++)
             {
                 var y = avgy - i;

@@ -195,8 +195,8 @@ public class LevelDescriptor {
             string upd = patchInfo.version;
             // A server patch wins when the local version sorts before it or equals it, by
             // ordinal-culture string compare, not numeric. If no update text or asset was found,
-            // version is null and this call throws.
-            if(version.CompareTo(upd) <= 0) {
+            // version is null and sorts first, so the patch wins.
+            if(string.Compare(version, upd) <= 0) {
                 text = patchInfo.patch;
                 version = upd;
             }
@@ -236,10 +236,10 @@ public class LevelDescriptor {
                 case "spawn": {
                         int j;
                         // Counts the continuation rows: lines with an empty first column and a
-                        // non-empty second one. A row with only one column makes tokens[...][1]
-                        // throw.
+                        // non-empty second one. A row with only one column, such as a blank
+                        // line, ends the block.
                         for(j = 0; r + j < tokens.Length - 1 &&
-                            tokens[r + j + 1][0].Equals(string.Empty) &&
+                            tokens[r + j + 1][0].Equals(string.Empty) && tokens[r + j + 1].Length > 1 &&
                             !tokens[r + j + 1][1].Equals(string.Empty); j++)
                             ;
                         SpawnDescriptor[] spawns = new SpawnDescriptor[j];
@@ -262,7 +262,7 @@ public class LevelDescriptor {
                 case "target": {
                         int j;
                         for(j = 0; r + j < tokens.Length - 1 &&
-                            tokens[r + j + 1][0].Equals(string.Empty) &&
+                            tokens[r + j + 1][0].Equals(string.Empty) && tokens[r + j + 1].Length > 1 &&
                             !tokens[r + j + 1][1].Equals(string.Empty); j++)
                             ;
                         TargetDescriptor[] targets = new TargetDescriptor[j];
@@ -378,9 +378,9 @@ public class LevelDescriptor {
                                 items[ii].cells[jj] = new CellDescriptor(cell, item, cItem, coverI, coverC, direction, canPlaceHidden, state, descPortals.Count == 0 ? PortalDescriptor.EMPTY_ARRAY : descPortals.ToArray(), rightWall, bottomWall);
                             }
                         }
-                        // Skips the page rows so the outer loop continues after them. The loop has
-                        // no bound check, so a page running to the last line indexes past the end.
-                        for(; tokens[r][0] == "#"; r++)
+                        // Skips to the page's last row, so the outer loop continues with the line
+                        // after it.
+                        for(; r + 1 < tokens.Length && tokens[r + 1][0] == "#"; r++)
                             ;
                         // Hidden entries read before this page belong to it, then the list resets
                         // for the next page.

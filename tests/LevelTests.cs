@@ -151,6 +151,33 @@ namespace Tests
             Assert.Empty(Host.Errors);
         }
 
+        /// <summary>Level texts as the server's patches bring them: a page before the goals, the goals ending in a blank
+        /// line and the pieces at the text's end; and a level shipped with no update text, its page on the last line.</summary>
+        [Fact]
+        public void PatchedLevelsAreReadWhateverTheirOrderAndEnd()
+        {
+            Harness.Fresh();
+            const string page = "#\n#,S,S,S,S,S,S,S\n#,,,,,,,\n#,,,,,,,";
+            try
+            {
+                ExtPlayerPrefs.SetString("patch3.level.1", "2099-01-01turns,9\n" + page + "\ntarget\n,[2],8\n\nspawn\n,[1],,,10\n,[2],,,10\n");
+                ExtPlayerPrefs.SetString("patch3.level.11", "2099-01-01turns,9\ntarget\n,[2],8\nspawn\n,[1],,,10\n,[2],,,10\n" + page);
+                LevelDescriptor.CleanCache();
+                foreach (var level in new[] { LevelDescriptor.Get(1), LevelDescriptor.Get(11) })
+                {
+                    Assert.Equal(9, level.turns);
+                    Assert.Equal((ItemType.BASE2, 8u), (level.target.Single().itemType, level.target.Single().count));
+                    Assert.Equal(new[] { ItemType.BASE1, ItemType.BASE2 }, level.spawn.Select(s => s.itemType));
+                    Assert.Equal(CellType.SOURCE, level[0, 0, 0].cell);
+                }
+            }
+            finally
+            {
+                CustomPrefs.RmAll();
+                LevelDescriptor.CleanCache();
+            }
+        }
+
         [Fact]
         public void PiecesFallIntoGapsThroughPortalsAndIntoHoles()
         {

@@ -187,6 +187,20 @@ namespace Tests
             void ItemCollected(ItemType type) { if (type == ItemType.BASE6) sixes++; }
         }
 
+        /// <summary>Level 9's board is 14 rows tall: when the level starts again, the page it leaves keeps none of its
+        /// cells, which go back to the pool for the new page.</summary>
+        [Fact]
+        public void RestartedTallBoardLeavesNoCellsInItsOldPage()
+        {
+            Open(9);
+            var old = Grid.curPage;
+            Broadcaster.Broadcast("StartLevel");
+            Settle();
+            Assert.NotSame(old, Grid.curPage);
+            Assert.Empty(old);
+            Assert.Empty(Host.Errors);
+        }
+
         /// <summary>Level 10: the hidden object under the cookies is found once its cookies are gone; with nothing left
         /// to take on the first page the board turns to the second, a single row, where a move that leaves no other
         /// move makes the board shuffle, under its notice, into one with a move and no line.</summary>
