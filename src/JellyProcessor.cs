@@ -30,7 +30,7 @@ public class JellyProcessor : GridAction {
 				                                     (i.transform.position - c.transform.position).magnitude < 1.1f))
 				.Shuffle()
 				.OrderBy(c => c.item is BoostItem ? 1 : 0)
-				.OrderBy(c => gridState.items.Where(i => i.type == ItemType.JELLY)
+				.ThenBy(c => gridState.items.Where(i => i.type == ItemType.JELLY)
 					.Select(i => (i.transform.position - c.transform.position).sqrMagnitude)
 					.Sum()
 				).FirstOrDefault();
@@ -106,7 +106,7 @@ public class JellyProcessor2 : GridAction {
 				                                     (i.transform.position - c.transform.position).magnitude < 1.1f))
 				.Shuffle()
 				.OrderBy(c => c.item is BoostItem ? 1 : 0)
-				.OrderBy(c => gridState.items.Where(i => i.type == ItemType.JELLY2_1 || i.type == ItemType.JELLY2_2)
+				.ThenBy(c => gridState.items.Where(i => i.type == ItemType.JELLY2_1 || i.type == ItemType.JELLY2_2)
 					.Select(i => (i.transform.position - c.transform.position).sqrMagnitude
 					             * (i.type == ItemType.JELLY2_1 ? 1 : 2)
 					)

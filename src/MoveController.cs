@@ -11,10 +11,10 @@ using UnityEngine.EventSystems;
 public class MoveController : GridController
 {
 	/// <summary>
-	/// In seconds, compared against Time.time, so two taps on the same selected boost up to ten
-	/// seconds apart still count as a double tap.
+	/// In seconds, compared against Time.time: two taps on the same selected boost count as a
+	/// double tap only when the second comes within half a second of the first.
 	/// </summary>
-	const float DOUBLE_CLICK_TIMEOUT = 10;
+	const float DOUBLE_CLICK_TIMEOUT = 0.5f;
 	CombinationAnalyzer combinationAnalyzer;
 	TurnCounter turnCounter;
 	SpriteRenderer selection;

@@ -76,10 +76,10 @@ public class PawController : Boosts.BoostController
         // Waits 0.6 s so the effect lands when the animation strikes.
         yield return new WaitForSeconds(0.6f);
 		var item = target.item;
-		// The checks run in order and stop at the first match. An item that is both collectable
-		// and hitable is only collected. KinderItem passes CheckItem but has no branch here.
-		if(item as CollectableItem != null) {
-			(item as CollectableItem).Collect();
+		// The checks run in order and stop at the first match. An item that is both matchable
+		// and hitable is only collected.
+		if(item as MatchableItem != null) {
+			(item as MatchableItem).Collect();
 		} else if(item as IHitableItem != null) {
             (item as IHitableItem).Hit();
         } else if(item as BoostItem != null) {

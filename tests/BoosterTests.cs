@@ -134,9 +134,16 @@ namespace Tests
             uint taken = goal.collected;
             var others = Grid.items.Where(i => i.type != ItemType.BASE1 && !(i is MissleItem)).ToList();
             int turns = Turns.turns;
-            // Two taps on the booster's cell.
             var events = UnityEngine.Object.FindObjectOfType<GridEvents>().gameObject;
             var at = Camera.main.WorldToScreenPoint(Grid[2, 2].transform.position);
+            // A second tap seconds after the first only takes the selection off.
+            UnityEngine.EventSystems.Pointer.Tap(events, at);
+            Host.Run(3);
+            UnityEngine.EventSystems.Pointer.Tap(events, at);
+            Host.Run(1);
+            Assert.IsType<MissleItem>(Grid[2, 2].item);
+            Assert.Equal(turns, Turns.turns);
+            // Two quick taps on the booster's cell.
             for (int i = 0; i < 2; i++) UnityEngine.EventSystems.Pointer.Tap(events, at);
             Harness.RunUntil(() => Loop.cmd != null);
             Settle();

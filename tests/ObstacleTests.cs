@@ -80,14 +80,17 @@ namespace Tests
             Assert.Empty(Host.Errors);
         }
 
-        /// <summary>Level 8: jelly left alone for a turn eats a piece beside it, and its goal grows by one; a hit
-        /// clears a jelly and counts it.</summary>
+        /// <summary>Level 8: jelly left alone for a turn eats a piece beside it, a plain one before the boosters nearer
+        /// to it, and its goal grows by one; a hit clears a jelly and counts it.</summary>
         [Fact]
         public void JellySpreadsWhenLeftAloneAndCountsWhenHit()
         {
             Open(8);
             Calm();
             Assert.Equal(2, Count(ItemType.JELLY));
+            // The two cells beside a jelly nearest to both jellies.
+            Put(7, 1, ItemType.FLAPPER);
+            Put(8, 7, ItemType.FLAPPER);
             Put(0, 0, ItemType.BASE6);
             Put(0, 1, ItemType.BASE6);
             Put(1, 2, ItemType.BASE6);
@@ -95,6 +98,7 @@ namespace Tests
             Swipe(Grid[1, 2], Grid[0, 2]);
             Settle();
             Assert.Equal(3, Count(ItemType.JELLY));
+            Assert.All(new[] { Grid[7, 1], Grid[8, 7] }, c => Assert.Equal(ItemType.FLAPPER, c.item?.type));
             Assert.Equal(3u, Goals.children.First(c => c.item == ItemType.JELLY).target);
             ((IHitableItem)Grid.items.First(i => i.type == ItemType.JELLY)).Hit();
             Harness.RunUntil(() => Goal(ItemType.JELLY) == 1);
