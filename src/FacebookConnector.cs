@@ -274,6 +274,9 @@ public class FacebookConnector : SocialConnector
                 FB.API("me/invitable_friends", HttpMethod.GET, (IGraphResult result) =>
                 {
                     completed = true;
+                    // Cleared first, so an error or a missing "paging" or "cursors" entry ends the
+                    // loop.
+                    after = "";
 
                     if (!string.IsNullOrEmpty(result.Error)) return;
                     
@@ -289,9 +292,6 @@ public class FacebookConnector : SocialConnector
                         });
                     }
                     
-                    // Cleared first, so a missing "paging" or "cursors" entry ends the loop. An
-                    // error also ends it, because "after" stays as it was only when set below.
-                    after = "";
                     if (!result.ResultDictionary.ContainsKey("paging")) return;
                     Dictionary<string, object> paging = result.ResultDictionary["paging"] as Dictionary<string, object>;
                     Dictionary<string, object> cursors = paging["cursors"] as Dictionary<string, object>;
@@ -303,12 +303,12 @@ public class FacebookConnector : SocialConnector
             } while (!string.IsNullOrEmpty(after));
         }
         
-        // The cached entries are filtered by local exclusions and by whether the transliterated
-        // name contains the lowercased term. An empty term matches everyone.
+        // The cached entries are filtered by local exclusions and by whether the lowercased
+        // transliterated name contains the lowercased term. An empty term matches everyone.
         cb(allInvites
             .Where(i => !excludedIds.Contains(i.id))
             .Where(i => {
-                return i.name.Contains(term);
+                return i.name.ToLower().Contains(term);
             })
             .Select(i => new InviteConnector.InviteUser()
             {

@@ -346,6 +346,20 @@ public static class MessageService
 				}
 				new OpLogConnector.MessageOpLog(MessageContent.INVITE_PARROT.ToString(), true, true, parrotGifts.Count()).Save();
 			}
+
+			// Nothing in the game holds road blocks, so an accepted one is only taken off the server.
+			var roadblockGifts = gifts.Where(i => i.content == MessageContent.ROAD_BLOCK);
+			if(roadblockGifts.Any())
+			{
+				bool result = false;
+				yield return DeleteMessages(res => result = res, false, roadblockGifts.ToArray());
+				if(!result)
+				{
+					callback(false);
+					yield break;
+				}
+				new OpLogConnector.MessageOpLog(MessageContent.ROAD_BLOCK.ToString(), true, true, roadblockGifts.Count()).Save();
+			}
 		}
 
 		var requests = msgs.Where(i => i.type == MessageType.REQUEST);

@@ -95,6 +95,16 @@ namespace Tests
         }
 
         [Fact]
+        public void AcceptedRoadBlockGiftLeavesTheMailbox()
+        {
+            var me = Returning(a => Harness.Server.AddMessage(Friend("Ann").id, a.id, GIFT, (int)MessageService.MessageContent.ROAD_BLOCK));
+            Click("Mailbox");
+            Harness.RunUntil(() => Names().SequenceEqual(new[] { "Ann" }));
+            Click("Canvas/Mailer/MessagesPage/Content/Message(Clone)/RoadBlockGift/Accept");
+            Harness.RunUntil(() => Harness.Server.MessagesTo(me.id).Count == 0 && Badge() == "");
+        }
+
+        [Fact]
         public void RefusedMessageGoesAndTheRowsBelowMoveUp()
         {
             var me = Returning();
@@ -172,6 +182,23 @@ namespace Tests
             Assert.Equal("Jose Ivanov", user.name);
             user.name = "José";
             Assert.Equal("José", user.name);
+        }
+
+        [Fact]
+        public void InviteSearchIgnoresCaseAndAFailedLaterPageEndsTheList()
+        {
+            Returning();
+            FB.User = Guid.NewGuid().ToString("N");
+            for (int i = 0; i < 501; i++) FB.Friends.Add(new FB.Friend { id = "f" + i, name = i == 0 ? "Ann" : "Friend " + i });
+            var map = UnityEngine.Object.FindObjectOfType<UIControllerMap>();
+            map.OpenFBConnect();
+            Harness.RunUntil(() => UserPrefs.socialConnected);
+            Net.InviteConnector.InviteUser[] got = null;
+            map.StartCoroutine(Net.InviteConnector.GetAvailableUsers(r => got = r, "AN"));
+            // The first page of 500 is in; the session ends before the second.
+            FB.LogOut();
+            Harness.RunUntil(() => got != null);
+            Assert.Equal("Ann", got.Single().name);
         }
 
         [Fact]

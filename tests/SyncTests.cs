@@ -75,6 +75,17 @@ namespace Tests
         }
 
         [Fact]
+        public void UnregisterAskedBeforeRegistrationRunsOnceRegistered()
+        {
+            Install();
+            Harness.RunUntil(() => Object.FindObjectOfType<ProfileConnector>() != null);
+            Assert.False(ProfileConnector.connected);
+            Object.FindObjectOfType<ProfileConnector>().Unregister();
+            var account = Registered();
+            Harness.RunUntil(() => Harness.Server.Find(account.id) == null);
+        }
+
+        [Fact]
         public void WonCrystalsReachTheServerAndComeBackToANewInstallOfTheAccount()
         {
             Install();

@@ -92,6 +92,7 @@ namespace Net
                 // good response arrives.
                 if (req.GetStatusCode() != 200)
                 {
+                    req.Dispose();
                     yield return new WaitForSeconds(10f);
                     continue;
                 }

@@ -207,8 +207,9 @@ namespace Net
                     !connected || OpLogConnector.CanSync(OpLogConnector.ModGroup.PROFILE) 
                     || (connected && (needSocialConnect || needSocialDisconnect || !string.IsNullOrEmpty(emailLogin))) || needUnregister);
 
-                // A request that arrives during the wait is dealt with before any profile sync.
-                if ((connected && (needSocialConnect || needSocialDisconnect || !string.IsNullOrEmpty(emailLogin))) || needUnregister) continue;
+                // A request that arrives during the wait is dealt with before any profile sync,
+                // once connected.
+                if (connected && (needSocialConnect || needSocialDisconnect || !string.IsNullOrEmpty(emailLogin) || needUnregister)) continue;
 
                 var status = 0;
                 WWW request = null;
