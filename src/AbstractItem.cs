@@ -498,10 +498,10 @@ public abstract class AbstractItem : MonoBehaviour
             target.y = transform.position.y;
 
             Vector3 dir = target - transform.position;
-            // Scales dir so its largest component is 1. A target to the left gives a negative n
-            // and flips dir. A zero distance gives n = 0.
-            float n = Mathf.Max(dir.x, dir.y);
-            n = Mathf.Max(n, dir.z);
+            // Scales dir so its largest component is 1 in size, whichever way it points. A zero
+            // distance gives n = 0.
+            float n = Mathf.Max(Mathf.Abs(dir.x), Mathf.Abs(dir.y));
+            n = Mathf.Max(n, Mathf.Abs(dir.z));
             dir *= 1f / n;
 
             Cell tc = cell;

@@ -79,7 +79,7 @@ public class BombItem : BoostItem
       yield return new WaitForSeconds(0.05F);
       // The distance is taken in 2D so depth offsets do not shrink the blast.
       var affected = gridState.Where(item => ((Vector2)(item.transform.position - p)).magnitude < range).ToArray();
-      Cell.BreakAffectedWalls(from i in gridState where (i.transform.position - this.transform.position).magnitude < range select i);
+      Cell.BreakAffectedWalls(affected);
 
 
       // Shared set lets the third impacts and the blast skip cells already hit.

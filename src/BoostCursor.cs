@@ -13,7 +13,7 @@ public class BoostCursor : MonoBehaviour {
         parrentSize = parrentCollider.size.x / 3;
     }
 
-    void onEnable() {
+    void OnEnable() {
         SetPositionArrow();
     }
 

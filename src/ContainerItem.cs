@@ -89,6 +89,7 @@ public class ContainerItem : BreakableItem, IBoostThirdImpact
     if (containedItem != null && containedItem.transform.parent == transform) {
       containedItem.PoolRelease();
     }
+    containedItem = null;
     base.Reused ();
     this.GetComponentCached<SpriteRenderer>().sortingOrder = 10;
   }

@@ -83,7 +83,7 @@ public class ItemFactory : MonoBehaviour {
 		weight = random.Next() % weight;
 		var spawnDescriptor = sorted.OrderBy(i => random.Next()).First(sd => {
 			weight -= (int) sd.weight;
-			return weight <= 0;
+			return weight < 0;
 		});
 		return spawnDescriptor != null ? spawnDescriptor.itemType : ItemType.NONE;
 	}

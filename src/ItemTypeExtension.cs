@@ -33,7 +33,7 @@ public static class ItemTypeExtension
 
             [ItemType.PIGNATA] = new ItemType[] { ItemType.PIGNATA, ItemType.FLAPPER, ItemType.CROSS, ItemType.FLYER },
 
-            [ItemType.JELLY2_2] = new ItemType[] { ItemType.JELLY2_1, ItemType.JELLY2_2 },
+            [ItemType.JELLY2_2] = new ItemType[] { ItemType.JELLY2_2, ItemType.JELLY2_1 },
 
             [ItemType.CONTAINER5] = new ItemType[] { ItemType.CONTAINER5, ItemType.CONTAINER4, ItemType.CONTAINER3, ItemType.CONTAINER2, ItemType.CONTAINER1 },
             [ItemType.CONTAINER4] = new ItemType[] { ItemType.CONTAINER4, ItemType.CONTAINER3, ItemType.CONTAINER2, ItemType.CONTAINER1 },

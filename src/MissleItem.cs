@@ -77,6 +77,7 @@ public class MissleItem : BoostItem
 		lighting.color = new Color(1f, 1f, 1f, 0f);
         for (float startT = 0; startT < 0.3; startT += Time.deltaTime)
         {
+            lighting.color = new Color(1f, 1f, 1f, startT / 0.3f);
             yield return null;
         }
 

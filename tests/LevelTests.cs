@@ -151,6 +151,20 @@ namespace Tests
             Assert.Empty(Host.Errors);
         }
 
+        /// <summary>A colour the level gives no weight never falls in, whatever order the draw takes the colours in.</summary>
+        [Fact]
+        public void AColourWithoutWeightNeverFallsIn()
+        {
+            Open(1);
+            foreach (var s in Object.FindObjectOfType<ItemFactory>().spawn) s.weight = s.itemType == ItemType.BASE1 ? 0u : 1u;
+            for (int k = 0; k < 3; k++)
+            {
+                foreach (var item in Grid.items.ToArray()) item.SilentCollect(true);
+                Settle();
+                Assert.DoesNotContain(Grid.items, i => i.type == ItemType.BASE1);
+            }
+        }
+
         [Fact]
         public void PiecesFallIntoGapsThroughPortalsAndIntoHoles()
         {

@@ -77,6 +77,15 @@ namespace Tests
             ((IHitableItem)Grid[2, 4].item).Hit();
             Harness.RunUntil(() => Grid[5, 8].item?.type == ItemType.BASE2 && Grid[2, 4].item?.type == ItemType.FLAPPER);
             Assert.Equal(0, Count(ItemType.CONTAINER1) + Count(ItemType.PIGNATA));
+            // The other box's last layer, taken from the pool, lets out its own piece and leaves the first one be.
+            var released = Grid[5, 8].item;
+            Settle();
+            ((IHitableItem)Grid[5, 0].item).Hit();
+            Harness.RunUntil(() => Grid[5, 0].item?.type == ItemType.CONTAINER1);
+            ((IHitableItem)Grid[5, 0].item).Hit();
+            Harness.RunUntil(() => Grid[5, 0].item?.type == ItemType.BASE1);
+            Settle();
+            Assert.Same(released, Grid[5, 8].item);
             Assert.Empty(Host.Errors);
         }
 
@@ -143,6 +152,29 @@ namespace Tests
             Swipe(Grid[1, 5], Grid[0, 5]);
             Settle();
             Assert.Equal(row.Skip(8).Concat(row.Take(8)), Enumerable.Range(0, 9).Select(c => Grid[6, c].item.type));
+            Assert.Empty(Host.Errors);
+        }
+
+        /// <summary>Level 9's row set to carry its pieces left, through a portal at its start: the piece that comes out
+        /// at the row's end slides in from the portal's side.</summary>
+        [Fact]
+        public void ArrowsToTheLeftSlideThePieceOutOfThePortal()
+        {
+            Open(9);
+            Calm();
+            for (int c = 0; c < 9; c++) { Put(6, c, ItemType.BASE5 + c % 2); Grid[6, c].moveDirection = CellMoveDirection.LEFT; }
+            Grid[6, 0].SetupPortals(Grid[6, 8], null, null, false, false, false);
+            Put(0, 3, ItemType.BASE6);
+            Put(0, 4, ItemType.BASE6);
+            Put(1, 5, ItemType.BASE6);
+            Settle();
+            var row = Enumerable.Range(0, 9).Select(c => Grid[6, c].item.type).ToArray();
+            float end = Grid[6, 8].transform.position.x;
+            var seen = new System.Collections.Generic.List<float>();
+            Swipe(Grid[1, 5], Grid[0, 5]);
+            Harness.RunUntil(() => { seen.Add(Grid[6, 8].item?.transform.position.x ?? end); return Settled; });
+            Assert.Equal(row.Skip(1).Concat(row.Take(1)), Enumerable.Range(0, 9).Select(c => Grid[6, c].item.type));
+            Assert.Contains(seen, x => x > end + 0.01f && x < end + 0.99f);
             Assert.Empty(Host.Errors);
         }
 
