@@ -193,12 +193,20 @@ namespace Tests
         public void AColourWithoutWeightNeverFallsIn()
         {
             Open(1);
-            foreach (var s in Object.FindObjectOfType<ItemFactory>().spawn) s.weight = s.itemType == ItemType.BASE1 ? 0u : 1u;
-            for (int k = 0; k < 3; k++)
+            // The weights are the cached level's own: the cache is read anew afterwards.
+            try
             {
-                foreach (var item in Grid.items.ToArray()) item.SilentCollect(true);
-                Settle();
-                Assert.DoesNotContain(Grid.items, i => i.type == ItemType.BASE1);
+                foreach (var s in Object.FindObjectOfType<ItemFactory>().spawn) s.weight = s.itemType == ItemType.BASE1 ? 0u : 1u;
+                for (int k = 0; k < 3; k++)
+                {
+                    foreach (var item in Grid.items.ToArray()) item.SilentCollect(true);
+                    Settle();
+                    Assert.DoesNotContain(Grid.items, i => i.type == ItemType.BASE1);
+                }
+            }
+            finally
+            {
+                LevelDescriptor.CleanCache();
             }
         }
 
