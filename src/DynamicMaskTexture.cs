@@ -11,6 +11,7 @@ using UnityEngine.UI;
 public class DynamicMaskTexture : MonoBehaviour
 {
     Texture2D texture;
+    Sprite maskSprite;
 
     void LateUpdate()
     {
@@ -172,14 +173,14 @@ public class DynamicMaskTexture : MonoBehaviour
 
         texture.Apply();
 
-        img.sprite = Texture2DExtension.MkSprite(texture);
+        img.sprite = maskSprite = Texture2DExtension.MkSprite(texture);
     }
 
     void OnDestroy()
     {
         if (texture != null)
         {
-            MonoBehaviour.Destroy(GetComponent<Image>().sprite);
+            MonoBehaviour.Destroy(maskSprite);
             DestroyTexture(texture);
             texture = null;
         }
