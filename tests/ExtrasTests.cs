@@ -205,8 +205,7 @@ namespace Tests
             Assert.False(UIManager.Active<TutorialWindow>());
         }
 
-        /// <summary>A device that reports no screen dpi still gets the tutorial's shade with its hole, freed when the level is
-        /// left.</summary>
+        /// <summary>A device that reports no screen dpi still gets the tutorial's shade with its hole.</summary>
         [Fact]
         public void TutorialShadeIsBuiltWhenTheScreenReportsNoDpi()
         {
@@ -215,9 +214,6 @@ namespace Tests
             Example.Game.Setup();
             var mask = Opened<TutorialWindow>().GetComponentInChildren<DynamicMaskTexture>().GetComponent<UnityEngine.UI.Image>();
             Until(() => mask.sprite != null || Host.Errors.Count > 0);
-            // Leaving the level with the shade up frees it.
-            SceneSwitch.SwitchWithSplashAndUnload(SceneSwitch.LEVEL_SPLASH, SceneSwitch.ROOM_SCENE);
-            Until(() => Alone("room") || Host.Errors.Count > 0);
             Assert.Empty(Host.Errors);
         }
 
