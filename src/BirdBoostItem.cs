@@ -155,7 +155,7 @@ public class BirdBoostItem : BoostItem
     while (t < duration);
 
     if (cell != null) {
-      cell.BoostImpact(jammed, fetchNextRol: true);
+      cell.BoostImpact(jammed, ignoreItem: true);
     }
 
     // The star result is passed on so the final collect does not count this item twice.

@@ -46,8 +46,8 @@ public class BirdController : BoostController
 		base.Activate();
 		target = null;
 
-		var cbirrd = GlobalCacheFinder.FindObjectOfType<ConfirmBoost>();
-		cbirrd.Show(BoostType.BIRD);
+		var confirmBoost = GlobalCacheFinder.FindObjectOfType<ConfirmBoost>();
+		confirmBoost.Show(BoostType.BIRD);
 	}
 
 	public override void Use() 

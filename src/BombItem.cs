@@ -87,7 +87,7 @@ public class BombItem : BoostItem
       foreach (var cell in affected)
       {
         MissleItem.ThirdImpact(cell, transform.position, impacted);
-        cell.BoostImpact(jammed, fetchNextRol: false);
+        cell.BoostImpact(jammed, ignoreItem: false);
       }
     }
     else
@@ -124,7 +124,7 @@ public class BombItem : BoostItem
     SilentCollect();
   }
 
-  IEnumerator Routing (AbstractItem i)
+  IEnumerator Rotating (AbstractItem i)
   {
     while (true) {
       i.transform.rotation = i.transform.rotation * Quaternion.AngleAxis(360F * Time.deltaTime * 2F, Vector3.forward);

@@ -53,7 +53,7 @@ public class BonusProducer : MonoBehaviour
 			return;
 		var mult = 1f;
 		var calcZ = 0;
-		var jammed = false;
+		var boosterDeferred = false;
 
 		// Pieces nearest the booster cell fly first and fastest; each next one gets 0.1 less speed
 		// and a lower sort order.
@@ -64,10 +64,10 @@ public class BonusProducer : MonoBehaviour
 				continue;
 			// The booster is built when the first uncollected piece finishes collecting, so it
 			// appears after the merge.
-			if(!jammed && !itm.collected)
+			if(!boosterDeferred && !itm.collected)
 			{
 				itm.onceOnCollect += () => MkBooster(b);
-				jammed = true;
+				boosterDeferred = true;
 			}
 			itm.selfSprite.sortingLayerName = "MovingItem";
 			itm.selfSprite.sortingOrder = calcZ;
@@ -81,7 +81,7 @@ public class BonusProducer : MonoBehaviour
 			itm.moveToOnCollect = b.preffered.transform.position;
 		}
 		// With no piece left to wait on, the booster is made at once.
-		if(!jammed)
+		if(!boosterDeferred)
 			MkBooster(b);
     }
 

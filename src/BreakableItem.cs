@@ -55,15 +55,15 @@ public class BreakableItem : HitableItem, ItemWithState
     if (next == null) {
       return null;
     }
-    AbstractItem impact = itemFactory.Create(next);
-    impact.transform.position = transform.position;
-    impact.cell = cell;
+    AbstractItem replacement = itemFactory.Create(next);
+    replacement.transform.position = transform.position;
+    replacement.cell = cell;
     if (switchEffect != null) {
       SwitchEffectBehaviour effect = switchEffect.PoolGetOrCreate<SwitchEffectBehaviour>();
-      effect.Switch(this, impact);
+      effect.Switch(this, replacement);
     }
     SilentCollect (ignoreCnt: false, multiplier: 1);
-    return impact;
+    return replacement;
   }
 
   public override void CollectingAbstractItem ()
@@ -74,7 +74,7 @@ public class BreakableItem : HitableItem, ItemWithState
   protected override IEnumerator Collecting ()
   {
     if (cell != null) {
-      cell.BoostImpact(needJam: false, fetchNextRol: true);
+      cell.BoostImpact(needJam: false, ignoreItem: true);
     }
     return base.Collecting ();
   }

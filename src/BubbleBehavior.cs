@@ -86,7 +86,7 @@ public class BubbleBehavior : MonoBehaviour
           if (im.item != null && im.item is IBoostSecondImpact) ((IBoostSecondImpact)im.item).BoostSecondImpact();
         }
       }
-      c.BoostImpact (needJam, fetchNextRol: false);
+      c.BoostImpact (needJam, ignoreItem: false);
     }
     yield return new WaitForSeconds(0.2F);
 

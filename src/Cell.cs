@@ -299,9 +299,9 @@ public class Cell : MonoBehaviour
            (dst.hasDownWall && dst.row + 1 == src.row);
   }
   
-  public void BoostImpact(bool needJam, bool fetchNextRol = false)
+  public void BoostImpact(bool needJam, bool ignoreItem = false)
   {
-    if (item == null || fetchNextRol)
+    if (item == null || ignoreItem)
     {
       BreakCover();
       if (needJam)

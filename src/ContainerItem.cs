@@ -59,11 +59,11 @@ public class ContainerItem : BreakableItem, IBoostThirdImpact
       var replacement = base.CreateReplacement ();
       // The new layer takes over the contents; the old visible copy is removed without counting.
       if (replacement is ContainerItem) {
-        ContainerItem coveredItem = (ContainerItem)replacement;
+        ContainerItem nextLayer = (ContainerItem)replacement;
         if (containedItem != null) {
           containedItem.SilentCollect(ignoreCnt: true, multiplier: 1);
         }
-        coveredItem.Setup(containedType, containedState);
+        nextLayer.Setup(containedType, containedState);
       }
       return replacement;
     }

@@ -34,13 +34,13 @@ public class DynamicMaskTexture : MonoBehaviour
         {
             // The parent Image is a plain white sprite used as a fading cover while the mask is
             // built.
-            var sprite = transform.parent.gameObject.GetComponent<Image>();
+            var cover = transform.parent.gameObject.GetComponent<Image>();
             var spritetex = new Texture2D(64, 64, TextureFormat.ARGB4444, false);
             for (int i = 0; i < 64; ++i)
                 for (int j = 0; j < 64; ++j)
                     spritetex.SetPixel(i, j, Color.white);
             spritetex.Apply();
-            sprite.sprite = Texture2DExtension.MkSprite(spritetex);
+            cover.sprite = Texture2DExtension.MkSprite(spritetex);
 
             img.color = transparentColor;
             // Only fully opaque children are hidden and faded back in; ones already translucent
@@ -58,7 +58,7 @@ public class DynamicMaskTexture : MonoBehaviour
             // Step of deltaTime*3 gives a fade of about a third of a second.
             for (float t = 0; t < 1.0f; t += Time.deltaTime * 3)
             {
-                sprite.color = Color.Lerp(transparentColor, backColor, t);
+                cover.color = Color.Lerp(transparentColor, backColor, t);
                 yield return null;
             }
 
@@ -74,12 +74,12 @@ public class DynamicMaskTexture : MonoBehaviour
                     i.color = c;
                 }
 
-                sprite.color = Color.Lerp(backColor, transparentColor, t);
+                cover.color = Color.Lerp(backColor, transparentColor, t);
 
                 var c2 = img.color;
                 // Keeps the combined darkness of cover and mask at backColor.a while the cover
                 // fades; when the cover alpha is 0.7 this gives 0, when it is 0 it gives 0.7.
-                c2.a = 1 - (1 - backColor.a) / (1 - sprite.color.a);
+                c2.a = 1 - (1 - backColor.a) / (1 - cover.color.a);
                 img.color = c2;
                 yield return null;
             }
@@ -91,8 +91,8 @@ public class DynamicMaskTexture : MonoBehaviour
             }
 
             MonoBehaviour.Destroy(spritetex);
-            MonoBehaviour.Destroy(sprite.sprite);
-            sprite.color = Color.clear;
+            MonoBehaviour.Destroy(cover.sprite);
+            cover.color = Color.clear;
         }
         else
         {
@@ -110,10 +110,10 @@ public class DynamicMaskTexture : MonoBehaviour
     { 0.077847f, 0.123317f, 0.077847f}};
 
     /// <summary>
-    /// shakal is the texture downscale: one texel covers shakal CSS pixels (dpi/96), so at 192 dpi
-    /// and shakal 3 a texel is 6 screen pixels.
+    /// downscale: one texel covers downscale CSS pixels (dpi/96), so at 192 dpi
+    /// and downscale 3 a texel is 6 screen pixels.
     /// </summary>
-    void MkTexture(int shakal = 3)
+    void MkTexture(int downscale = 3)
     {
         // Frees any earlier texture and its sprite before building a new one.
         OnDestroy();
@@ -129,7 +129,7 @@ public class DynamicMaskTexture : MonoBehaviour
         var lastScreenPos = RectTransformUtility.WorldToScreenPoint(Camera.main, corners[2]);
 
         // Screen.dpi is 0 on some platforms; it is floored at 72, as for the holes below.
-        float pixelPitch = (shakal * Mathf.Max(Screen.dpi, 72) / 96);
+        float pixelPitch = (downscale * Mathf.Max(Screen.dpi, 72) / 96);
 
         int textureW = Mathf.CeilToInt(((lastScreenPos.x) - (screenPos.x)) / pixelPitch);
         int textureH = Mathf.CeilToInt(((lastScreenPos.y) - (screenPos.y)) / pixelPitch);
@@ -164,9 +164,9 @@ public class DynamicMaskTexture : MonoBehaviour
             for (int x = 0; x < texture.width; ++x)
             {
                 float a = 0;
-                for (int blurY = -1; blurY <= 1; ++blurY)
-                    for (int blurX = -1; blurX <= 1; ++blurX)
-                        a += blurMatrix[blurY + 1, blurX + 1] * data[Mathf.Clamp(x + blurY, 0, textureW - 1), Mathf.Clamp(y + blurX, 0, textureH - 1)];
+                for (int blurX = -1; blurX <= 1; ++blurX)
+                    for (int blurY = -1; blurY <= 1; ++blurY)
+                        a += blurMatrix[blurX + 1, blurY + 1] * data[Mathf.Clamp(x + blurX, 0, textureW - 1), Mathf.Clamp(y + blurY, 0, textureH - 1)];
                 c.a = a;
                 texture.SetPixel(x, y, c);
             }
@@ -186,10 +186,10 @@ public class DynamicMaskTexture : MonoBehaviour
         }
 
         // Also hides the parent cover so it is never left showing once the mask goes away.
-        var sprite = transform.parent.gameObject.GetComponent<Image>();
-        var c = sprite.color;
+        var cover = transform.parent.gameObject.GetComponent<Image>();
+        var c = cover.color;
         c.a = 0;
-        sprite.color = c;
+        cover.color = c;
     }
 
     void DestroyTexture(Texture2D t)

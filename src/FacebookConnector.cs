@@ -210,8 +210,8 @@ public class FacebookConnector : SocialConnector
                     // "after" cursor.
                     next = null;
                     if(!result.Cancelled && string.IsNullOrEmpty(result.Error) && ((List<object>) result.ResultDictionary["data"]).Count > 0) {
-                        var ids = (List<object>) result.ResultDictionary["data"];
-                        var data = ids
+                        var entries = (List<object>) result.ResultDictionary["data"];
+                        var data = entries
                             .OfType<Dictionary<string, object>>()
                             .Where(i => InviteConnector.inviteMessage.Equals(i["message"]));
                         foreach(var res in data) {
@@ -384,8 +384,8 @@ public class FacebookConnector : SocialConnector
                 completed = true;
                 next = null;
                 if(!result.Cancelled && string.IsNullOrEmpty(result.Error) && ((List<object>) result.ResultDictionary["data"]).Count > 0) {
-                    var ids = (List<object>) result.ResultDictionary["data"];
-                    var data = ids
+                    var entries = (List<object>) result.ResultDictionary["data"];
+                    var data = entries
                         .OfType<Dictionary<string, object>>()
                         .Where(i => !InviteConnector.inviteMessage.Equals(i["message"] as string))
                         .Select(i => i["id"] as string)

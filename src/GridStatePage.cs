@@ -480,8 +480,8 @@ public class GridStatePage : MonoBehaviour, IEnumerable<Cell>
             var duration = 1 + Mathf.Abs(startPosisiton.y - finalPosition.y) / AbstractItem.moveSpeed;
             for (float t = 0; t < duration; t += Time.deltaTime)
             {
-                var api = Mathf.Sin(t / duration * Mathf.PI / 2);
-                this.transform.localPosition = Vector3.Lerp(startPosisiton, finalPosition, api);
+                var eased = Mathf.Sin(t / duration * Mathf.PI / 2);
+                this.transform.localPosition = Vector3.Lerp(startPosisiton, finalPosition, eased);
                 yield return null;
             }
         }
@@ -499,15 +499,15 @@ public class GridStatePage : MonoBehaviour, IEnumerable<Cell>
         {
             // Bounding box of the occupied cells in local units, matching the -4 + column and 4.5
             // - row placement used for cells. The returned offset centres that box on the origin.
-            float xl = 10, xr = -10, yt = 10, yb = -10, avgy = 4.5f, avgx = -4;
+            float xl = 10, xr = -10, yt = 10, yb = -10, firstRowY = 4.5f, firstColumnX = -4;
             for (int i = 0; i < this.pageDescriptor.rows.Length; i++)
             {
-                var y = avgy - i;
+                var y = firstRowY - i;
                 for (int j = 0; j < this.pageDescriptor.rows[i].cells.Length; j++)
                 {
                     if (this.pageDescriptor.rows[i].cells[j].cell != CellType.NONE)
                     {
-                        var x = avgx + j;
+                        var x = firstColumnX + j;
                         xl = Mathf.Min(xl, x);
                         yt = Mathf.Min(yt, y);
                         xr = Mathf.Max(xr, x);

@@ -21,12 +21,12 @@ public static class HealthGiftingService
     /// <summary>
     /// The send result is ignored; callers get no success or failure signal.
     /// </summary>
-    public static IEnumerator SendHealth(List<MessageService.MsgUser> gameUser)
+    public static IEnumerator SendHealth(List<MessageService.MsgUser> users)
     {
         yield return MessageService.SendMessage(MessageService.MessageContent.LIFE,
                             MessageService.MessageType.GIFT, (res) =>
                             {
 
-                            }, gameUser.ToArray());
+                            }, users.ToArray());
     }
 }

@@ -55,20 +55,20 @@ public class ItemFactory : MonoBehaviour {
 
 		// Keeps only entries allowed in this context: coverable types for cover spawns, no
 		// dropdown types unless spawnDrop, and no PIGNATA while hero mode is active.
-		var filteredByLMX = spawn
+		var filteredByContext = spawn
 			.Where(i => !forCover || prefabs.Select(GlobalCacheFinder.GetComponentCached<AbstractItem>).OfType<ItemWithCover>().Any(j => j.type == i.itemType))
 			.Where(i => spawnDrop || !prefabs.Select(GlobalCacheFinder.GetComponentCached<AbstractItem>).OfType<DropdownItem>().Any(j => j.type == i.itemType))
 			.Where(i => i.itemType != ItemType.PIGNATA || !GlobalCacheFinder.FindObjectOfType<HeroMode>().activated);
 
 		// Counts current board items per entry; with deepCheck, a container counts by its
 		// contained type and the type's successors also match.
-		var counts = filteredByLMX
+		var counts = filteredByContext
 			.ToDictionary(i => i, i => (uint) state.items.Where(it => i.deepCheck ? (it is ContainerItem ? ((ContainerItem) it).containedType : it.type).ThisWithNext().Contains(i.itemType) : it.type == i.itemType).Count());
 		// If any entry is below its minimum, only entries still below their minimum stay eligible,
 		// so minimums are filled first.
 		var minOccured = counts.Where(p => p.Key.min > p.Value).Any();
 
-		var filteredByMinMax = filteredByLMX
+		var filteredByMinMax = filteredByContext
 			.Where(sd => !minOccured || sd.min > counts[sd])
 			.Where(sd => sd.max > counts[sd]);
 

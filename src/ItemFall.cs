@@ -141,13 +141,13 @@ public class ItemFall : GridAction {
 
 	Cell findFallRightCell(Cell src) {
 		var sideCell = gridState.curPage.GetScrolledCell(src.row, src.column + 1);
-		var upCell = gridState.curPage.GetScrolledCell(src.row + 1, src.column);
+		var downCell = gridState.curPage.GetScrolledCell(src.row + 1, src.column);
 		var cross = gridState.curPage.GetScrolledCell(src.row + 1, src.column + 1);
 
 		// Diagonal needs a vacant cross cell plus one open route: across to the side then down, or
 		// down then across, each free of walls and of fixed pieces.
 		if (!Vacant(cross) || intersectsWithFallDown(src, cross) || ((!TransientCell(sideCell) || src.hasRightWall || sideCell.hasDownWall) &&
-		    (!TransientCell(upCell) || src.hasDownWall || upCell.hasRightWall))) {
+		    (!TransientCell(downCell) || src.hasDownWall || downCell.hasRightWall))) {
 			return src;
 		}
 
@@ -156,12 +156,12 @@ public class ItemFall : GridAction {
 
 	Cell findFallLeftCell(Cell src) {
 		var sideCell = gridState.curPage.GetScrolledCell(src.row, src.column - 1);
-		var upCell = gridState.curPage.GetScrolledCell(src.row + 1, src.column);
+		var downCell = gridState.curPage.GetScrolledCell(src.row + 1, src.column);
 		var cross = gridState.curPage.GetScrolledCell(src.row + 1, src.column - 1);
 
 		// Mirror of the right-hand check, so the walls are read from the cells to the left.
 		if (!Vacant(cross) || intersectsWithFallDown(src, cross) || ((!TransientCell(sideCell) || sideCell.hasRightWall || sideCell.hasDownWall) &&
-		    (!TransientCell(upCell) || src.hasDownWall || cross.hasRightWall))) {
+		    (!TransientCell(downCell) || src.hasDownWall || cross.hasRightWall))) {
 			return src;
 		}
 

@@ -558,10 +558,10 @@ public class LevelDescriptor {
         public bool rightWall;
         public bool downWall;
 
-        public CellDescriptor(CellType cell, ItemType item, ItemType coverItem, ItemCoverType cover, CellCoverType cellCover, CellMoveDirection cellMoveDirection, bool canPlaceHidden, int? state, PortalDescriptor[] portals, bool rightWall, bool downWall) {
+        public CellDescriptor(CellType cell, ItemType item, ItemType containerItem, ItemCoverType cover, CellCoverType cellCover, CellMoveDirection cellMoveDirection, bool canPlaceHidden, int? state, PortalDescriptor[] portals, bool rightWall, bool downWall) {
             this.cell = cell;
             this.item = item;
-            this.containerItem = coverItem;
+            this.containerItem = containerItem;
             this.itemCover = cover;
             this.cellCover = cellCover;
             this.cellMoveDirection = cellMoveDirection;

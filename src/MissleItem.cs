@@ -290,8 +290,8 @@ public class MissleItem : BoostItem
                     select i;
         Cell target = null;
 
-        var jammedList = GlobalCacheFinder.FindObjectOfType<Collector>().children.Where(i => i.item == ItemType.JAM && i.collected < i.target).Any();
-		if (jammedList)
+        var jamGoalOpen = GlobalCacheFinder.FindObjectOfType<Collector>().children.Where(i => i.item == ItemType.JAM && i.collected < i.target).Any();
+		if (jamGoalOpen)
 		{
 		    // A jammed booster seeks unjammed cells; otherwise only boosted picks go after jam
 		    // cells, and the rest fall through.

@@ -24,8 +24,8 @@ public class PawController : Boosts.BoostController
 		base.Activate();
 		target = null;
 
-		var crp = GlobalCacheFinder.FindObjectOfType<Boosts.ConfirmBoost>();
-		crp.Show(Boosts.BoostType.CAT_PAW);
+		var confirmBoost = GlobalCacheFinder.FindObjectOfType<Boosts.ConfirmBoost>();
+		confirmBoost.Show(Boosts.BoostType.CAT_PAW);
 	}
 
 	public override void OnPointerDown(PointerEventData data)

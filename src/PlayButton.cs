@@ -13,7 +13,7 @@ public class PlayButton : MonoBehaviour
         UserPrefs.currentLevel = UserPrefs.lastLevel;
         DateTime date = DateTime.Now;
         string sdate = LevelDescriptor.Get(UserPrefs.currentLevelId, null).version;
-        DateTime normal = DateTime.Parse("2018-02-03");
+        DateTime cutoff = DateTime.Parse("2018-02-03");
         try
         {
             // An unparsable version leaves date at now, which is never before the cutoff, so the
@@ -24,7 +24,7 @@ public class PlayButton : MonoBehaviour
 
         // Levels above 51 whose version date is before the cutoff show the ended message instead
         // of starting.
-        if (UserPrefs.currentLevel > 51 && date < normal)
+        if (UserPrefs.currentLevel > 51 && date < cutoff)
         {
             Confirmation.ShowMessage(LocalizationEditor.LEManager.Get($"Levels/ended"), string.Empty);
             return;

@@ -263,18 +263,18 @@ public class Purchaser : MonoBehaviour, IStoreListener
 		float eValue = Mathf.Pow(10f, e * 3);
 		float rezultNum = number / eValue;
 
-		string express = "";
+		string suffix = "";
 
 		switch (e)
 		{
-			case 1: express = "K"; break;
-			case 2: express = "M"; break;
-			case 3: express = "B"; break;
-			case 4: express = "T"; break;
+			case 1: suffix = "K"; break;
+			case 2: suffix = "M"; break;
+			case 3: suffix = "B"; break;
+			case 4: suffix = "T"; break;
 		}
-		if (string.IsNullOrEmpty(express))
+		if (string.IsNullOrEmpty(suffix))
 		{
-			return rezultNum < 100 ? rezultNum.ToString("N2").Replace(".00", string.Empty) + express : Mathf.RoundToInt(rezultNum).ToString();
+			return rezultNum < 100 ? rezultNum.ToString("N2").Replace(".00", string.Empty) + suffix : Mathf.RoundToInt(rezultNum).ToString();
 		}
 		else
 		{
@@ -283,7 +283,7 @@ public class Purchaser : MonoBehaviour, IStoreListener
 			{
 				res = res.Substring(0, res.Length - 1);
 			}
-			return res + express;
+			return res + suffix;
 		}
 	}
 

@@ -162,14 +162,14 @@ public class Room : MonoBehaviour
         if (slot == null) return;
 
         var rt = slot.transform.GetComponentCached<RectTransform>();
-        var parentRt = this.GetComponentInParent<ScrollRect>();
+        var scrollRect = this.GetComponentInParent<ScrollRect>();
         var position = rt.anchoredPosition.x;
-        var vpWidth = parentRt.GetComponentCached<RectTransform>().rect.width;
+        var vpWidth = scrollRect.GetComponentCached<RectTransform>().rect.width;
         // The scroll fraction is (x − viewport/2) / (content − viewport), clamped to 0..1; with x
         // = 900, a viewport of 600 and content of 2000, that gives 600/1400 ≈ 0.43.
         position -= vpWidth/2f;
         position /= rt.parent.GetComponentCached<RectTransform>().rect.width - vpWidth;
         position = Mathf.Clamp01(position);
-        parentRt.horizontalNormalizedPosition = position;
+        scrollRect.horizontalNormalizedPosition = position;
     }
 }

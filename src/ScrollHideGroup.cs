@@ -7,8 +7,8 @@ public class ScrollHideGroup : MonoBehaviour
 	RectTransform frame;
 	public GameObject container;
 
-	Vector3[] rectAngles = new Vector3[4];
-	Vector3[] frameAngles = new Vector3[4];
+	Vector3[] rectCorners = new Vector3[4];
+	Vector3[] frameCorners = new Vector3[4];
 
 	Bounds rectBounds = new Bounds();
 	Bounds frameBounds = new Bounds();
@@ -35,15 +35,15 @@ public class ScrollHideGroup : MonoBehaviour
 			return;
 		}
 
-		rect.GetWorldCorners(rectAngles);
-		frame.GetWorldCorners(frameAngles);
+		rect.GetWorldCorners(rectCorners);
+		frame.GetWorldCorners(frameCorners);
 
 		// Corners 0 and 2 are bottom-left and top-right, giving centre and size of the box.
-		rectBounds.center = (rectAngles[0] + rectAngles[2])/2;
-		rectBounds.size = rectAngles[2] - rectAngles[0];
+		rectBounds.center = (rectCorners[0] + rectCorners[2])/2;
+		rectBounds.size = rectCorners[2] - rectCorners[0];
 
-		frameBounds.center = (frameAngles[0] + frameAngles[2])/2;
-		frameBounds.size = frameAngles[2] - frameAngles[0];
+		frameBounds.center = (frameCorners[0] + frameCorners[2])/2;
+		frameBounds.size = frameCorners[2] - frameCorners[0];
 
 		container.SetActive(frameBounds.Intersects(rectBounds));
     }

@@ -65,15 +65,15 @@ public class WOWSystem : MonoBehaviour
         {
             // Collected totals are cumulative, so the difference from the last check is what this
             // move gathered.
-            var addCount = collector.children.Sum(i => i.collected);
+            var totalCount = collector.children.Sum(i => i.collected);
 
-            if (addCount > lstCount && !man.targetReached)
+            if (totalCount > lstCount && !man.targetReached)
             {
                 // No praise after the level goal is reached, though the count is still tracked.
-                Show(addCount - lstCount);
+                Show(totalCount - lstCount);
             }
 
-            lstCount = addCount;
+            lstCount = totalCount;
 
             // Waits for the grid to leave and return to WAIT_CMD, so each player move is checked
             // once.

@@ -37,9 +37,9 @@ namespace Net
             // The OneSignal setup runs once per process, even if more instances start.
             if (!initialized)
             {
-                var OneSignalIdLink = "{{value_here}}";
+                var oneSignalAppId = "{{value_here}}";
                 var googleProjectNumber = "{{google_project_number}}";
-                OneSignal.StartInit(OneSignalIdLink, googleProjectNumber)
+                OneSignal.StartInit(oneSignalAppId, googleProjectNumber)
                     .InFocusDisplaying(OneSignal.OSInFocusDisplayOption.None)
                     .Settings(new System.Collections.Generic.Dictionary<string, bool>() { { "kOSSettingsAutoPrompt", false} })
                     .HandleNotificationOpened((r) => {

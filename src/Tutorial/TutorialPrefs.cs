@@ -9,7 +9,7 @@ namespace Tutorial
         private string _name;
         private readonly string PREFIX;
         private const string TUTORIAL_PREFIX_KEY = "tutorial.";
-        private const string TUTORIAL_UNLOCKED_SUFFIX = ".finished";
+        private const string TUTORIAL_FINISHED_SUFFIX = ".finished";
 
         public TutorialPrefs(string name)
         {
@@ -26,8 +26,8 @@ namespace Tutorial
 
         public bool finished
         {
-            get { return ExtPlayerPrefs.GetInt( PREFIX + TUTORIAL_UNLOCKED_SUFFIX, 0 ) == 1; }
-            set { ExtPlayerPrefs.SetInt( PREFIX + TUTORIAL_UNLOCKED_SUFFIX, value ? 1 : 0 ); }
+            get { return ExtPlayerPrefs.GetInt( PREFIX + TUTORIAL_FINISHED_SUFFIX, 0 ) == 1; }
+            set { ExtPlayerPrefs.SetInt( PREFIX + TUTORIAL_FINISHED_SUFFIX, value ? 1 : 0 ); }
         }
     }
 }
