@@ -89,7 +89,6 @@ public class BaseUIInit : MonoBehaviour {
         var renderers = GlobalCacheFinder.FindObjectOfType<GridState>()
             .GetComponentsInChildren<SpriteRenderer>().Where(i => i.GetComponentsInParent<GridController>(true).Length == 0).ToArray();
         foreach (var renderer in renderers) {
-            var color = renderer.color;
             renderer.color = new Color(renderer.color.r, renderer.color.g, renderer.color.b, 0);
         }
     }
@@ -125,7 +124,6 @@ public class BaseUIInit : MonoBehaviour {
         yield return null;
         // Forces full opacity, because the last loop step can stop with t just above 0.
         foreach (var renderer in renderers) {
-            var color = renderer.color;
             renderer.color = new Color(renderer.color.r, renderer.color.g, renderer.color.b, 1);
         }
     }

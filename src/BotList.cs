@@ -22,7 +22,7 @@ public static class BotList
                 {
                     var u = new GameUser();
                     u.name = n;
-                    u.avatar = AvatarLoader.Fetch((string)null, l);
+                    u.avatar = AvatarLoader.Fetch(null, l);
                     l++;
                     return u;
                 }).ToArray();

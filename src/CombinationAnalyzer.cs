@@ -149,7 +149,7 @@ public class CombinationAnalyzer : MonoBehaviour, IEnumerable<CombinationAnalyze
             // An empty neighbour is accepted only if the boost can also fire by a tap; an occupied
             // one must be movable and of a type the boost accepts.
             if (cell == null || cell.item == null && !first.canActivateByClick 
-                       || cell.item != null && (!(cell.item is MoveableItem) || !((MoveableItem)cell.item).canMove || !first.IsAccept(cell.item.type))
+                       || cell.item != null && (!(cell.item is MoveableItem) || !cell.item.canMove || !first.IsAccept(cell.item.type))
             ) {
                 return null;
             }
@@ -176,7 +176,7 @@ public class CombinationAnalyzer : MonoBehaviour, IEnumerable<CombinationAnalyze
             return null;
         }
         var targetCell = gridState[row, col];
-        if (targetCell == null || targetCell.item != null && (!(targetCell.item is MoveableItem) || !((MoveableItem)targetCell.item).canMove || !((MoveableItem)targetCell.item).isSelectable)) {
+        if (targetCell == null || targetCell.item != null && (!(targetCell.item is MoveableItem) || !targetCell.item.canMove || !targetCell.item.isSelectable)) {
             return null;
         }
         row = targetCell.row + dr;
@@ -262,7 +262,7 @@ public class CombinationAnalyzer : MonoBehaviour, IEnumerable<CombinationAnalyze
             if (insideCell.item.type.CleanType() == first.item.type.CleanType()) {
                 return null;
             }
-            if (!(insideCell.item is MoveableItem) || !((MoveableItem)insideCell.item).canMove || !((MoveableItem)insideCell.item).isSelectable) {
+            if (!(insideCell.item is MoveableItem) || !insideCell.item.canMove || !insideCell.item.isSelectable) {
                 return null;
             }
             if (insideCell.item is BoostItem && !((BoostItem) insideCell.item).IsAccept(first.item.type)) {

@@ -55,9 +55,8 @@ public class CompositeShopItem : ShopItem
             }
             a.root.SetActive(true);
         }
-        var k = Offer.title;
         // Falls back to the default title when the key has no localization.
-        var t = LocalizationEditor.LEManager.GetLocString(k);
+        var t = LocalizationEditor.LEManager.GetLocString(Offer.title);
         if (string.IsNullOrEmpty(t))
         {
             t = LocalizationEditor.LEManager.GetLocString("shop/offer/default");

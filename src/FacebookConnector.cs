@@ -217,11 +217,10 @@ public class FacebookConnector : SocialConnector
                         foreach(var res in data) {
                             string requestId = (string)res["id"];
                             string fbId = (string)((Dictionary<string, object>)res["from"])["id"];
-                            string i = fbId;
                             // A friend who sent several invites is rewarded once, but every one of
                             // their requests is deleted.
-                            if (!fbIds.Contains(i)) {
-                                fbIds.Add(i);
+                            if (!fbIds.Contains(fbId)) {
+                                fbIds.Add(fbId);
                             }
                             if (!requestsToRemove.Contains(requestId)) requestsToRemove.Add(requestId);
                         }

@@ -292,7 +292,7 @@ public class GridLoop : MonoBehaviour
 
 						// Child items that have no cell and are not yet collected are collected
 						// here so they do not stay on the board.
-						foreach(var item in (from AbstractItem item in from Transform child in gridState.transform select GlobalCacheFinder.GetComponentCached<AbstractItem>(child) where item != null && !item.cell && !item.collected select item))
+						foreach(var item in (from item in from Transform child in gridState.transform select GlobalCacheFinder.GetComponentCached<AbstractItem>(child) where item != null && !item.cell && !item.collected select item))
 						{
 							item.CollectingAbstractItem();
 						}

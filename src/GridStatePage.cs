@@ -524,8 +524,7 @@ public class GridStatePage : MonoBehaviour, IEnumerable<Cell>
             }
             var lt = new Vector2(xl, yt);
             var rb = new Vector2(xr, yb);
-            var offset = -(rb + lt) / 2;
-            return offset;
+            return -(rb + lt) / 2;
         }
     }
 }

@@ -133,8 +133,7 @@ public static class HealthPrefs
     {
         get
         {
-            double deltatHealthSec     = ( DateTime.Now - recovery ).TotalSeconds;
-            return deltatHealthSec;
+            return ( DateTime.Now - recovery ).TotalSeconds;
         }
     }
 
@@ -215,7 +214,7 @@ public static class HealthPrefs
     public static void IncMax( uint cnt = 1 )
     {
             maxLives += cnt;
-			count += (uint)cnt;
+			count += cnt;
 			new Net.OpLogConnector.HealthOpLog ("MAX", (int)cnt, BuyHealth.maxPrice, recovery).Save (false, true);
 			Broadcaster.SendEvent ("HealthChanged", null);
     }

@@ -167,8 +167,7 @@ public partial class HeroMode : GridAction {
 				// The grid is moved far off screen instead of being disabled, so it keeps its
 				// components and children.
 				gridState.transform.localPosition = new Vector3(0f, 1000f ,0f);
-				var BS = GlobalCacheFinder.FindObjectOfType<BackgroundMusic>();
-				BS.Stop(1.5f);
+				GlobalCacheFinder.FindObjectOfType<BackgroundMusic>().Stop(1.5f);
 		}
 
 

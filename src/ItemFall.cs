@@ -80,7 +80,6 @@ public class ItemFall : GridAction {
 	/// the exit; false when no exit is returned.
 	/// </summary>
 	bool ProcessPortal(Cell dst) {
-		var delta = dst.item.transform.position - dst.transform.position;
 		var portalOut = dst.ActivatePortal(CellMoveDirection.DOWN);
 		if (portalOut != null) {
 			portalOut.cell = findFallDownCell(portalOut.cell, true);
@@ -173,7 +172,7 @@ public class ItemFall : GridAction {
 	/// still sliding is not treated as ready.
 	/// </summary>
 	bool ReadyForFall(Cell cell, bool checkX = true, bool checkY = true) {
-		return cell && cell.item != null && cell.item is MoveableItem && ((MoveableItem) cell.item).canMove &&
+		return cell && cell.item != null && cell.item is MoveableItem && cell.item.canMove &&
 		       (!checkX || Mathf.Abs(cell.transform.position.x - cell.item.transform.position.x) < 0.5f) &&
 		       (!checkY || Mathf.Abs(cell.transform.position.y - cell.item.transform.position.y) < 0.5f);
 	}

@@ -76,7 +76,6 @@ public class ItemInfo : MonoBehaviour {
 
     for (var i = 0; i < descriptor.target.Length; i++) {
       var ti = Instantiate(prefabItem);
-      var rectTransform = ti.GetComponent<RectTransform>();
       var itemInfo = ti.GetComponent<ItemInfo>();
       // SetParent keeps world position, which is why Init then sets localPosition and resets
       // localScale.

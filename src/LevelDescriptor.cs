@@ -248,8 +248,8 @@ public class LevelDescriptor {
                             t = tokens[r];
                             spawns[k] = new SpawnDescriptor(
                                 (ItemType)t[1][0],
-                                (uint)(t[2].Equals(string.Empty) ? 0 : uint.Parse(t[2])),
-                                (uint)(t[3].Equals(string.Empty) ? uint.MaxValue : uint.Parse(t[3])),
+                                t[2].Equals(string.Empty) ? 0 : uint.Parse(t[2]),
+                                t[3].Equals(string.Empty) ? uint.MaxValue : uint.Parse(t[3]),
                                 uint.Parse(t[4]),
                                 t.Length > 5 && t[5].Contains("!"),
                                 t.Length > 5 && t[5].Contains("+"),

@@ -177,7 +177,7 @@ public class MenuPlayBoost : MonoBehaviour {
             // Hours are shown from one hour up: 1h 05m 03s displays as 1:05:03, 5m 03s as 05:03.
             infoInfiniteTimer.text = time.TotalHours >= 1
                 ? string.Format("{0}:{1:D2}:{2:D2}", (int)time.TotalHours, time.Minutes, time.Seconds)
-                : string.Format("{0:D2}:{1:D2}", (int)time.Minutes, (int)time.Seconds);
+                : string.Format("{0:D2}:{1:D2}", time.Minutes, time.Seconds);
             yield return null;
         }
         // When the unlimited time ends, the state is worked out again from prefs.

@@ -86,7 +86,7 @@ public class Pool : MonoBehaviour
 
 		if (go == null)
 		{
-			go = (GameObject)GameObject.Instantiate(prefab);
+			go = GameObject.Instantiate(prefab);
 
 			// PrefabHolder records the source prefab; Release relies on it to find the set to
 			// return to.
@@ -145,7 +145,7 @@ public class Pool : MonoBehaviour
 		var aditional = new List<GameObject>();
 		for (int k = 0;k < cnt; k++)
 		{
-			var go = (GameObject)GameObject.Instantiate(prefab);
+			var go = GameObject.Instantiate(prefab);
 			go.AddComponent<PrefabHolder>().prefab = prefab;
 			aditional.Add(go);
 		}

@@ -231,8 +231,7 @@ public class PricingConnector : Net.AbstractConnector
                 yield return www;
                 if (www.GetStatusCode() == 200)
                 {
-                    var resp = JsonUtility.FromJson<PricingTransfer>(www.text);
-                    pricing = resp;
+                    pricing = JsonUtility.FromJson<PricingTransfer>(www.text);
                     www.Dispose();
                     break;
                 }

@@ -82,8 +82,7 @@ public class Purchaser : MonoBehaviour, IStoreListener
 				{
 					try
 					{
-						var p = decimal.Parse(System.Text.RegularExpressions.Regex.Split(System.Text.RegularExpressions.Regex.Split(System.Text.RegularExpressions.Regex.Split(www.text, "product:price:amount")[1], "content=\"")[1], "\"")[0]);
-						prices[i.name] = p;
+						prices[i.name] = decimal.Parse(System.Text.RegularExpressions.Regex.Split(System.Text.RegularExpressions.Regex.Split(System.Text.RegularExpressions.Regex.Split(www.text, "product:price:amount")[1], "content=\"")[1], "\"")[0]);
 					}
 					catch {}
 

@@ -184,8 +184,7 @@ public class SceneSwitch : MonoBehaviour
     // Предварительная загрузка сцены
     public static IEnumerator Preload(string sceneName)
     {
-        var ao = SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive);
-        yield return ao;
+        yield return SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive);
     }
 
     /// <summary>

@@ -55,11 +55,7 @@ public class SlotConf : MonoBehaviour
         var skin = s.DefaultSkinName;
         if (prefab != null)
         {
-            var spawned = (GameObject)null;
-            if (spawned == null)
-            {
-                spawned = prefab.PoolGetOrCreate();
-            }
+            var spawned = prefab.PoolGetOrCreate();
             spawned.transform.SetParent(s.transform, false);
             // The skin is applied only when the spawned object has a SkinConf.
             if (!string.IsNullOrEmpty(skin))

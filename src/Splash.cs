@@ -14,7 +14,6 @@ public class Splash : MonoBehaviour
 	{
 		fbConnect.onClick.AddListener(() => StartCoroutine(connectFb()));
 		GameLog.CheckAndSend();
-		var allocatorSize = UnityEngine.Profiling.Profiler.GetTempAllocatorSize();
 	}
 
 	IEnumerator Start()

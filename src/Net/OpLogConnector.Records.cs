@@ -39,7 +39,7 @@ namespace Net
 				OpLogConnector.localNum++;
 				num = OpLogConnector.localNum;
 				LevelDescriptor.LevelID lvlId = actualLvlId;
-				evt = (int)lvlId.eventNumber;
+				evt = lvlId.eventNumber;
                 lvl = (int)lvlId.levelNumber;
                 onMap = OpLogConnector.onMap;
 			}
@@ -110,10 +110,9 @@ namespace Net
 				ip = OpLogConnector.ip;
 				idfa = OpLogConnector.idfa;
 
-				var versionStr = version;
 				// Expects a version like "1.2"; any text after the first dot, such as ".3" in
 				// "1.2.3", goes into the minor parse, which then fails and leaves 0.
-				var pts = versionStr.Split(new char[] {'.'}, 2);
+				var pts = version.Split(new char[] {'.'}, 2);
 				Int32.TryParse(pts[0], out versionMajor);
 				Int32.TryParse(pts[1], out versionMinor);
 

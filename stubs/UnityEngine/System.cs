@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's device and system information (SystemInfo, read from the machine this runs on),
-// the profiler's allocator query, and the namespaces UnityEngine.iOS and UnityEngine.Assertions that the game imports.
+// and the namespaces UnityEngine.iOS and UnityEngine.Assertions that the game imports.
 using System;
 using System.IO;
 using System.Linq;
@@ -28,16 +28,6 @@ namespace UnityEngine
         }
         static string Cpu(string key) => Read("/proc/cpuinfo")?.Split('\n')
             .Where(l => l.StartsWith(key)).Select(l => l.Substring(l.IndexOf(':') + 1).Trim()).FirstOrDefault();
-    }
-}
-
-namespace UnityEngine.Profiling
-{
-    public static class Profiler
-    {
-        /// <summary>Bytes; the size requested for the temporary allocator (4 MB unless changed).</summary>
-        static uint tempAllocatorSize = 4 * 1024 * 1024;
-        public static uint GetTempAllocatorSize() => tempAllocatorSize;
     }
 }
 
