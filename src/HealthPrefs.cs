@@ -33,7 +33,7 @@ public static class HealthPrefs
     {
         get
         {
-            return (uint)ExtPlayerPrefs.GetInt(MAX_LIVES_KEY, 5);
+            return (uint)ExtPlayerPrefs.GetInt(MAX_LIVES_KEY, MAX_COUNT_HEALTH);
         }
         set
         {

@@ -238,7 +238,7 @@ public class PricingConnector : Net.AbstractConnector
                 else
                 {
                     www.Dispose();
-                    yield return new WaitForSeconds(10f);
+                    yield return new WaitForSeconds(CONNECTION_CHECK_PERIOD);
                 }
             }
 

@@ -26,15 +26,15 @@ public class SelectAvatar : MonoBehaviour
 
         content = GetComponent<ScrollRect>().content;
         content.anchoredPosition = new Vector2((-1) * WidthAvatarDefault * currentIndex, 0);
-        avatarsAnimator = new Animator[6];
+        avatarsAnimator = new Animator[AvatarLoader.DEFAULT_AVATAR_COUNT];
 
         RectTransform br = GetComponent<RectTransform>();
         // Padding of half the spare viewport width each side lets the first and last avatars
         // scroll to the centre.
         float size = br.rect.width - WidthAvatarDefault;
-        content.sizeDelta = new Vector2(WidthAvatarDefault * 6 + size, content.sizeDelta.y);
+        content.sizeDelta = new Vector2(WidthAvatarDefault * AvatarLoader.DEFAULT_AVATAR_COUNT + size, content.sizeDelta.y);
 
-        for (int i = 0; i < 6; i++)
+        for (int i = 0; i < AvatarLoader.DEFAULT_AVATAR_COUNT; i++)
         {
             GameObject prefabItem = Instantiate(AvatarPrefab);
             prefabItem.transform.SetParent(content.transform, false);

@@ -59,7 +59,7 @@ public class TopPanel : MonoBehaviour
 		else
 		{
 			// Counts down toward the next life from 1800 seconds, never below zero.
-			var ts = System.TimeSpan.FromSeconds(System.Math.Max(0, 1800d - HealthPrefs.deltaTimeHealth));
+			var ts = System.TimeSpan.FromSeconds(System.Math.Max(0, HealthPrefs.PERIOD_HEALTH_RECOVERY - HealthPrefs.deltaTimeHealth));
 			timeHealth.text = string.Format("{0:D2}:{1:D2}", ts.Minutes, ts.Seconds);
 			healthPlusButton.SetActive(true);
 		}

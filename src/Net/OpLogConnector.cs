@@ -240,7 +240,7 @@ namespace Net
             lastSessionCheck = DateTime.Now;
             while (true)
             {
-                yield return new WaitForSeconds(0.5f);
+                yield return new WaitForSeconds(CHECK_LOCAL_MODIFICATION_PERIOD);
                 if (needUpload && ProfileConnector.connected)
                 {
                     if (needForceUpload)
@@ -274,7 +274,7 @@ namespace Net
                     long id = UserPrefs.id;
                     if (status != 200)
                     {
-                        yield return new WaitForSeconds(10);
+                        yield return new WaitForSeconds(CONNECTION_CHECK_PERIOD);
                     }
                     else
                     {

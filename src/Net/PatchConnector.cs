@@ -93,7 +93,7 @@ namespace Net
                 if (req.GetStatusCode() != 200)
                 {
                     req.Dispose();
-                    yield return new WaitForSeconds(10f);
+                    yield return new WaitForSeconds(CONNECTION_CHECK_PERIOD);
                     continue;
                 }
 
@@ -121,7 +121,7 @@ namespace Net
         /// </summary>
         private void Clean()
         {
-            for (var i = 1; i <= 306; i++)
+            for (var i = 1; i <= LevelDescriptor.MAX_LEVEL; i++)
             {
                 var key = PATCH_LEVEL_PREFIX + i;
                 if (ExtPlayerPrefs.HasKey(key))

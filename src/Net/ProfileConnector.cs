@@ -284,7 +284,7 @@ namespace Net
                 }
                 else
                 {
-                    yield return new WaitForSeconds(10f);
+                    yield return new WaitForSeconds(CONNECTION_CHECK_PERIOD);
                 }
             }
         }

@@ -60,7 +60,7 @@ namespace profileUI
 
             // The stored avatar is a fixed prefix plus an index; a value that does not parse
             // leaves index 0.
-            string select = UserPrefs.avatar.Length > 0 ? UserPrefs.avatar.Substring("https://localhost/".Length, UserPrefs.avatar.Length - "https://localhost/".Length) : string.Empty;
+            string select = UserPrefs.avatar.Length > 0 ? UserPrefs.avatar.Substring(AvatarLoader.LOCAL_PREFIX.Length, UserPrefs.avatar.Length - AvatarLoader.LOCAL_PREFIX.Length) : string.Empty;
             int result = 0;
             if (Int32.TryParse(select, out result))
                 avatar.currentIndex = result;
@@ -81,7 +81,7 @@ namespace profileUI
             if (inputPassword.text.Length > 0)
                 UserPrefs.password = inputPassword.text;
             UserPrefs.name = nickname.text;
-            UserPrefs.avatar = "https://localhost/" + avatar.currentIndex;
+            UserPrefs.avatar = AvatarLoader.LOCAL_PREFIX + avatar.currentIndex;
             // The settings log is sent after the prefs are written so it carries the new values.
             new OpLogConnector.LoginOpLog("LORVINO", "settings").Save(true, true);
 
