@@ -30,7 +30,6 @@ public class BuyBoost : ShadeWindow
         get { return PricingConnector.GetInGamePricing(type.ToString()).entries[0]; }
     }
 
-    /// <summary>Every caller passes false for the second argument; nothing tells what true would mean.</summary>
     public void Show(Boosts.BoostType type, bool unused)
     {
         this.type = type;

@@ -12,7 +12,7 @@ using UnityEngine.Assertions;
 */
 public class ItemFall : GridAction {
 	/// <summary>
-	/// Resolved once in Awake and not used by the methods shown here.
+	/// Resolved once in Awake.
 	/// </summary>
 	ItemFactory itemFactory;
 

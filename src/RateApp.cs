@@ -83,7 +83,7 @@ public class RateApp : ShadeWindow
         new ImpressionOpLog("RATE_APP", null, null, null).Save(false, true);
         
         SetStar(0);
-        // Deactivated before base.Show, which presumably reactivates it.
+        // Deactivated before base.Show, which reactivates it.
         gameObject.SetActive(false);
         base.Show();
     }

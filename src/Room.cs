@@ -145,7 +145,7 @@ public class Room : MonoBehaviour
 
     public void Sync()
     {
-        // Sync runs only once OnEnable has set the flag, and nothing in these files clears it.
+        // Sync runs only once OnEnable has set the flag.
         if (syncEnabled)
         {
             // Every slot is reset first, so an item removed from the prefs disappears before the
