@@ -1,4 +1,4 @@
-// Daily bonus, notifications, rating, the level tutorial and the level log: one test a job as a player meets it,
+// Daily bonus, notifications, rating, the level tutorial and the level log as a player meets them,
 // then the rules they rest on (bonus days and missed days, rate thresholds, SKIP).
 using System;
 using System.Collections.Generic;
